@@ -1,0 +1,10 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum AdditionalTexts
+	{
+		Unknown,
+		DataEntry,
+		PaperAfter,
+		PaperBefore
+	}
+}

@@ -1,0 +1,11 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum ArithOps : short
+	{
+		Nothing,
+		Plus,
+		Minus,
+		Times,
+		Divide
+	}
+}

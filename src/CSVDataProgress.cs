@@ -1,0 +1,11 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum CSVDataProgress
+	{
+		NoData,
+		Preparing,
+		LoadFile,
+		Partial,
+		Ready
+	}
+}

@@ -1,0 +1,11 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum CSVSaveType
+	{
+		Unknown,
+		OriginalFile,
+		NewFile,
+		Clipboard,
+		InputStart
+	}
+}

@@ -1,0 +1,10 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum CatiSampleStatus
+	{
+		Unknown,
+		Live,
+		Contacted,
+		Failed
+	}
+}

@@ -1,0 +1,13 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum ChangeInfoTypes
+	{
+		Unknown,
+		PasteOK,
+		PasteProgram,
+		PasteDuplicate,
+		ReferenceOK,
+		ReferenceFaulty,
+		ReferenceRemove
+	}
+}

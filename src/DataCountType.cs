@@ -1,0 +1,9 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum DataCountType
+	{
+		Unknown,
+		ResponsesOnly,
+		TextsOnly
+	}
+}

@@ -1,0 +1,11 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	public enum DataLocInfoSpecials
+	{
+		Unknown,
+		JobNumber,
+		SerialNumber,
+		CardNumber,
+		Entry
+	}
+}

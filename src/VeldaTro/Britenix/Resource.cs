@@ -1,0 +1,6 @@
+namespace VeldaTro.Britenix
+{
+	public partial class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+	{
+	}
+}
