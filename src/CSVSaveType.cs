@@ -6,6 +6,7 @@ namespace VeldaTro.Britenix.Portable.Library
 		OriginalFile,
 		NewFile,
 		Clipboard,
-		InputStart
+		InputStart,
+		NoSave
 	}
 }

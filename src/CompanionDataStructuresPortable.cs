@@ -1741,6 +1741,17 @@ namespace VeldaTro.Britenix.Portable.Library
         }
 
         /// <summary>
+        /// True unless this is a negated entry test
+        /// </summary>
+        public bool TestIsPositive
+        {
+            get
+            {
+                return !(this is DefTestEntry dte && dte.NegativeTest);
+            }
+        }
+
+        /// <summary>
         /// Provide access to the calculated level
         /// </summary>
         public int OrderLevel

@@ -8,6 +8,7 @@ namespace VeldaTro.Britenix.Portable.Library
 	[Flags]
 	public enum DataEditChecks
 	{
+		None = 0,
 		Clean = 1,
 		Hold = 2,
 		Empty = 16,

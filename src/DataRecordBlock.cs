@@ -869,7 +869,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     if (bwData != null && bwData.CancellationPending)
                     {
                         wasStopped = true;
-                        dlLog.AddItem(DataLogItemTypes.ErrorUserCancelled);
+                        dlLog.AddItem(DataLogItemTypes.ErrorUserCancelled, null, null);
                         break;
                     }
 
@@ -1059,7 +1059,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     if (bwData != null && bwData.CancellationPending)
                     {
                         wasStopped = true;
-                        dlLog.AddItem(DataLogItemTypes.ErrorUserCancelled);
+                        dlLog.AddItem(DataLogItemTypes.ErrorUserCancelled, null, null);
                         break;
                     }
 
@@ -2657,7 +2657,7 @@ namespace VeldaTro.Britenix.Portable.Library
         /// <param name="ResponseNumber">The number of the response to check.</param>
         /// <param name="dlitThis">The code of the last item added to the log.</param>
         /// <returns></returns>
-        private ResponseValids CheckResponse(DataRecordQuestionCheck drqc, int ResponseNumber, ref DataLogItemTypes dlitThis)
+        protected ResponseValids CheckResponse(DataRecordQuestionCheck drqc, int ResponseNumber, ref DataLogItemTypes dlitThis)
         {
             QuestionEntry qe = (QuestionEntry)drqc.Entry;
             string strRV = "/" + ResponseNumber.ToString();

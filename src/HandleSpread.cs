@@ -1,4 +1,3 @@
-using VeldaTro.Britenix.Ef;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO.Compression;

@@ -119,7 +119,7 @@ namespace VeldaTro.Britenix.Portable.Library
                             }
                             // Uses item, the same column index as num; a non-OK log state becomes
                             // a column error.
-                            if (iri.IeiDataValues[item].dlit != DataLogItemType.OK)
+                            if (iri.IeiDataValues[item].dlit != DataLogItemTypes.None)
                             {
                                 num = ColumnsInData[i];
                                 iri.DrSource.SetColumnError(num, DataLogItem.GetRealError(iri.IeiDataValues[num].dlit));

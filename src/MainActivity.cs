@@ -651,9 +651,9 @@ namespace VeldaTro.Britenix.Portable.Library
                 // upper bound is stored as GetMaxLong(WidthSerial) minus that value minus one.
                 if (Pdp.ReservedSerials[2] == 0 && Pdp.ReservedSerials[3] == 0)
                 {
-                    long maximumSmaller = World.Britenix.Companion.Library.General.GetMaxLong(Pdp.WidthSerial - 1);
+                    long maximumSmaller = General.GetMaxLong(Pdp.WidthSerial - 1);
                     Pdp.ReservedSerials[2] = maximumSmaller + 1;
-                    long maximum = World.Britenix.Companion.Library.General.GetMaxLong(Pdp.WidthSerial);
+                    long maximum = General.GetMaxLong(Pdp.WidthSerial);
                     long maxSerial = maximum - maximumSmaller - 1;
                     Pdp.ReservedSerials[3] = maxSerial;
                 }

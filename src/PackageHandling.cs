@@ -130,7 +130,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(InputFileOptions), General.GetExtraTypes());
                                 ifo = (InputFileOptions)xmlSerializer.Deserialize(streamReader);
                             }
-                            if (ifo.Diwt == DataInputWhereTo.None)
+                            if (ifo.Diwt == DataInputWhereTo.Unknown)
                             {
                                 ifo.Diwt = DataInputWhereTo.FTP;
                             }
@@ -179,7 +179,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(InputFileOptions), General.GetExtraTypes());
                                 ifo = (InputFileOptions)xmlSerializer.Deserialize(streamReader);
                             }
-                            if (ifo.Diwt == DataInputWhereTo.None)
+                            if (ifo.Diwt == DataInputWhereTo.Unknown)
                             {
                                 ifo.Diwt = DataInputWhereTo.FTP;
                             }

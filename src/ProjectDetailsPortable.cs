@@ -547,13 +547,14 @@ namespace VeldaTro.Britenix.Portable.Library
             DataEntryOnly = false;
             AnalysisOnly = false;
 
-            //Placeholder key material - supply the real values
-            InputFileKey = new byte[32];
+            //Key material of input packages (InputGeneral.GetInputInfo, PackageHandling.ReadQPSMRinp)
+            InputFileKey = new byte[] { 0x77, 0xC8, 0xED, 0xEE, 0xE5, 0x28, 0xB4, 0xC6, 0xC5, 0xF1, 0xF2, 0x3B, 0xFF, 0x25, 0x7F, 0x37,
+                                        0x4B, 0x7F, 0x40, 0x68, 0xFE, 0x17, 0x08, 0xD2, 0x28, 0xE0, 0xD8, 0xB6, 0x6C, 0xCF, 0x96, 0xCC };
 
-            InputFileIV = new byte[16];
+            InputFileIV = new byte[] { 0x69, 0xA3, 0x4A, 0x5F, 0x2A, 0xD4, 0x28, 0x75, 0xA7, 0x93, 0x2C, 0x4B, 0xF2, 0x7A, 0xFF, 0x41 };
 
 
-            InputFileWhich = new byte[6];
+            InputFileWhich = new byte[] { 7, 5, 19, 11, 26, 9 };
 
             AnalysisFileKey = new byte[32];
 

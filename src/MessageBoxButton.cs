@@ -1,0 +1,10 @@
+namespace VeldaTro.Britenix.Portable.Library
+{
+	/// <summary>
+	/// The buttons a message box shows.
+	/// </summary>
+	public enum MessageBoxButton
+	{
+		OK
+	}
+}

@@ -1,0 +1,46 @@
+// Stand-in for Android: Android.Runtime's GeneratedEnumAttribute and JavaCast, and Android.Util's Log.
+using System;
+using System.Collections.Generic;
+
+namespace Android.Runtime
+{
+    /// <summary>Marks a parameter or return value that the binding generator turned into an enum.</summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
+    public static class Extensions
+    {
+        /// <summary>Casts a platform object to the type the caller knows it to be.</summary>
+        public static TResult JavaCast<TResult>(this Java.Lang.Object instance) where TResult : class
+        {
+            return (TResult)(object)instance;
+        }
+    }
+}
+
+namespace Android.Util
+{
+    /// <summary>The device log: lines are kept in <see cref="Lines"/>, not printed.</summary>
+    public static class Log
+    {
+        private static readonly List<string> lines = new List<string>();
+
+        internal static IReadOnlyList<string> Lines
+        {
+            get
+            {
+                lock (lines)
+                    return lines.ToArray();
+            }
+        }
+
+        public static int Debug(string tag, string msg)
+        {
+            lock (lines)
+                lines.Add("D/" + tag + ": " + msg);
+            return 0;
+        }
+    }
+}
