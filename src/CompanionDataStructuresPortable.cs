@@ -1016,7 +1016,7 @@ namespace VeldaTro.Britenix.Portable.Library
                             }
                             else
                             {
-                                if (bEntry && !bOperator)
+                                if (bEntry && !bOperator && this[i].TestType == DefTestTypes.ControlOpen)
                                 {
                                     // Unecessary to have a block with only one entry and no operators
                                     RemoveAt(iClose);

@@ -289,9 +289,9 @@ namespace VeldaTro.Britenix.Portable.Library
             try
             {
                 if (GlobalAccount.account.Sftp)
-                    isValid = HandleSFTP.SftpCheckSiteAccess(".qpsmrinp", "checking ftps site", GlobalAccount.account.FtpUrl, GlobalAccount.account.FtpUser, GlobalAccount.account.FtpPass, GlobalAccount.account.FtpFolder);
+                    isValid = HandleSFTP.SftpCheckSiteAccess(".qpsmrinp", "checking sftp site", GlobalAccount.account.FtpUrl, GlobalAccount.account.FtpUser, GlobalAccount.account.FtpPass, GlobalAccount.account.FtpFolder);
                 else
-                    isValid = HandleFTPS.FtpsCheckSiteAccess(".qpsmrinp", "checking sftp site", GlobalAccount.account.FtpUrl, GlobalAccount.account.FtpUser, GlobalAccount.account.FtpPass);
+                    isValid = HandleFTPS.FtpsCheckSiteAccess(".qpsmrinp", "checking ftps site", GlobalAccount.account.FtpUrl, GlobalAccount.account.FtpUser, GlobalAccount.account.FtpPass);
             }
             catch
             {

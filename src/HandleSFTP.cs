@@ -64,15 +64,15 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                  string strList = strFolder;
                 
-                // An empty folder lists the login directory. A relative folder name is made
-                // absolute by adding a leading slash, so "data" lists "/data".
+                // An empty folder lists the login directory. A relative folder name is taken from
+                // the login directory, as uploads and folder creation do, so "data" lists "./data".
                 if (string.IsNullOrWhiteSpace(strFolder))
                 {
                     strList = ".";
                 }
                 else if (strFolder[0] != '/')
                 {
-                    strList = "/" + strFolder;
+                    strList = "./" + strFolder;
                 }
 
                 foreach (var entry in client.ListDirectory(strList))
@@ -127,8 +127,8 @@ namespace VeldaTro.Britenix.Portable.Library
             strExtension, string strPurpose, string strUrl,
             string strUser, string strPass, string strFolder)
         {
-            // The list starts empty and is returned even after an error. A failed connection
-            // therefore looks like a site with zero files.
+            // The list starts empty. A failed connection or login gives null, which the callers
+            // report as a failed check; a folder that cannot be listed gives the files found so far.
             List<string> files = new List<string>();
 
             try
@@ -160,6 +160,7 @@ namespace VeldaTro.Britenix.Portable.Library
                         AllTexts.INF_Banner_Request, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
+                files = null;
             }
 
             return files;

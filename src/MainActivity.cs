@@ -3024,7 +3024,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     foreach (InputWindowEntry iwe in iwi.IweAll)
                     {
-                        if (iwe.IevNew.Ies != InputEntryStatus.Unknown)
+                        if (iwe.IevNew.Ies != InputEntryStatus.Unknown && irb.ColumnsInData[iwe.IndexEntry] >= 0)
                         {
                             InputEntryInfo iei = iriCurrent.IeiDataValues[irb.ColumnsInData[iwe.IndexEntry]];
                             iei.ReplaceQuestionValue(0, iwe.IevNew.Ies, iwe.IevNew.ObjectValue);

@@ -551,11 +551,10 @@ namespace Android.App
             return Add(0, fragment, tag);
         }
 
+        /// <summary>As on Android, a null fragment is taken here and fails when the commit runs.</summary>
         public FragmentTransaction Remove(Fragment fragment)
         {
-            if (fragment == null)
-                throw new ArgumentNullException(nameof(fragment), "Cannot remove a null fragment");
-            ops.Add(() => manager.ExecuteRemove(fragment));
+            ops.Add(() => manager.ExecuteRemove(fragment ?? throw new NullReferenceException("Attempt to remove a null fragment (FragmentTransaction.Remove(null))")));
             return this;
         }
 

@@ -259,15 +259,26 @@ namespace Android.StandIn
 
         /// <summary>
         /// The visible view on the dialog on top (or, with no dialog, on the current activity)
-        /// whose id name, text or hint is the name; failing that, the first whose kind
-        /// (e.g. DatePicker) is the name. Null when there is none.
+        /// whose id name (or "#id" for an id without a name), text or hint is the name; failing
+        /// that, the first whose kind (e.g. DatePicker) is the name. "NAME[N]" takes the Nth such
+        /// view from the top (from 1), for names that several views share. Null when there is none.
         /// </summary>
         public View FindView(string name)
         {
+            int nth = 1;
+            if (name.EndsWith("]"))
+            {
+                int open = name.LastIndexOf('[');
+                if (open > 0 && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out int n) && n >= 1)
+                {
+                    nth = n;
+                    name = name.Substring(0, open);
+                }
+            }
             List<View> views = ScreenRoots().SelectMany(VisibleViews).ToList();
             Func<View, string>[] keys =
             {
-                v => IdName(v.Id),
+                v => IdName(v.Id) ?? (v.Id != View.NoId ? "#" + v.Id : null),
                 v => (v as TextView)?.Text,
                 v => (v as TextView)?.Hint,
             };
@@ -275,12 +286,12 @@ namespace Android.StandIn
             {
                 foreach (Func<View, string> key in keys)
                 {
-                    View found = views.FirstOrDefault(v => string.Equals(key(v), name, comparison));
+                    View found = views.Where(v => string.Equals(key(v), name, comparison)).Skip(nth - 1).FirstOrDefault();
                     if (found != null)
                         return found;
                 }
             }
-            return views.FirstOrDefault(v => v.GetType().Name == name);
+            return views.Where(v => v.GetType().Name == name).Skip(nth - 1).FirstOrDefault();
         }
 
         /// <summary>Runs the main looper's queue and the layout pass until neither has work.</summary>
@@ -397,8 +408,6 @@ namespace Android.StandIn
                 dialogs.Add(dialog);
             RequestLayoutPass();
         }
-
-        internal bool HasDialog(Dialog dialog) => dialogs.Contains(dialog);
 
         internal bool RemoveDialog(Dialog dialog)
         {

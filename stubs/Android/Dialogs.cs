@@ -33,8 +33,6 @@ namespace Android.App
         /// <summary>Raised once the dialog has left the device.</summary>
         internal event Action Dismissed;
 
-        internal bool IsShowing => Device.Current != null && Device.Current.HasDialog(this) && !Hidden;
-
         public void SetTitle(string title)
         {
             Title = title;

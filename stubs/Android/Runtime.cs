@@ -1,6 +1,5 @@
 // Stand-in for Android: Android.Runtime's GeneratedEnumAttribute and JavaCast, and Android.Util's Log.
 using System;
-using System.Collections.Generic;
 
 namespace Android.Runtime
 {
@@ -22,24 +21,12 @@ namespace Android.Runtime
 
 namespace Android.Util
 {
-    /// <summary>The device log: lines are kept in <see cref="Lines"/>, not printed.</summary>
+    /// <summary>The device log (logcat): lines go to the trace listeners, not to the screen.</summary>
     public static class Log
     {
-        private static readonly List<string> lines = new List<string>();
-
-        internal static IReadOnlyList<string> Lines
-        {
-            get
-            {
-                lock (lines)
-                    return lines.ToArray();
-            }
-        }
-
         public static int Debug(string tag, string msg)
         {
-            lock (lines)
-                lines.Add("D/" + tag + ": " + msg);
+            System.Diagnostics.Trace.WriteLine("D/" + tag + ": " + msg);
             return 0;
         }
     }
