@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Android.StandIn;
+using VeldaTro.Britenix.Portable.Library;
+using Xunit;
+
+namespace CompanionInput.Tests
+{
+    /// <summary>
+    /// The home screen's buttons driven on the stand-in device against the FTP server
+    /// (ftp://127.0.0.21) and the SFTP server (sftp://127.0.0.22) that .ci/servers starts.
+    /// </summary>
+    [Collection("Device")]
+    public class HomeScreenJobsTests : IDisposable
+    {
+        private static readonly string ServersDir = Setting("COMPANION_SERVERS_DIR", "/tmp/companion-servers");
+        private static readonly string FtpUser = Setting("COMPANION_FTP_USER", "surveyftp");
+        private static readonly string FtpPass = Setting("COMPANION_FTP_PASS", "ftp-secret");
+        private static readonly string SftpUser = Setting("COMPANION_SFTP_USER", "surveysftp");
+        private static readonly string SftpPass = Setting("COMPANION_SFTP_PASS", "sftp-secret");
+
+        private readonly string appFolder;
+        private readonly string oldDataHome;
+        // A name of this test's own, so that files on the shared servers do not meet.
+        private readonly string unique = Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly List<string> serverPaths = new List<string>();
+
+        public HomeScreenJobsTests()
+        {
+            oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            appFolder = Path.Combine(Path.GetTempPath(), "companion-jobs-" + unique);
+            Directory.CreateDirectory(appFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", appFolder);
+            GlobalHome.firsttime = false;
+            GlobalHome.accountXMLString = null;
+            GlobalHome.busy = false;
+            GlobalHome.listPurpose = ListPurpose.None;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+            Directory.Delete(appFolder, true);
+            foreach (string path in serverPaths)
+            {
+                try
+                {
+                    if (Directory.Exists(path))
+                        Directory.Delete(path, true);
+                    else
+                        File.Delete(path);
+                }
+                catch (IOException)
+                {
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
+            }
+        }
+
+        private static string Setting(string name, string fallback)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(value) ? fallback : value;
+        }
+
+        private string FtpDir => Path.Combine(ServersDir, "ftp");
+
+        private string SftpFolder => "jobs-" + unique;
+
+        private string SftpDir => Path.Combine(ServersDir, "sftp", SftpFolder);
+
+        private string Remember(string serverPath)
+        {
+            serverPaths.Add(serverPath);
+            return serverPath;
+        }
+
+        /// <summary>Presses OK on each message box on top; gives the screens seen.</summary>
+        private static string PressOkAll(Device device)
+        {
+            var seen = new StringBuilder();
+            for (string screen = device.Screen(); screen.Contains("  buttons: [OK]" + Environment.NewLine); screen = device.Screen())
+            {
+                seen.Append(screen);
+                device.Press("OK");
+            }
+            return seen.ToString();
+        }
+
+        /// <summary>Fills in and stores a new account on the account screen; gives the messages.</summary>
+        private string AddAccount(Device device, bool sftp, string pass, string folder, string name)
+        {
+            device.Tap("Add Account");
+            if (sftp)
+                device.Tap("Use SFTP (not FTPS)");
+            device.Type("URL", sftp ? "sftp://127.0.0.22" : "ftp://127.0.0.21");
+            device.Type("User name", sftp ? SftpUser : FtpUser);
+            device.Type("Password", pass);
+            device.Type("Folder (SFTP only)", folder);
+            device.Type("Display name", name);
+            device.Press("Store Account");
+            return PressOkAll(device);
+        }
+
+        /// <summary>Starts the app, stores an account and selects it.</summary>
+        private Device StartWithSelectedAccount(bool sftp)
+        {
+            if (sftp)
+                Remember(SftpDir);
+            Device device = Device.Start<HomeScreen>();
+            device.Tap("Open FTP Accounts");
+            PressOkAll(device);
+            string messages = AddAccount(device, sftp, sftp ? SftpPass : FtpPass, sftp ? SftpFolder : "", "Office");
+            Assert.Contains("site details OK", messages);
+            device.Pick("lstFTP", 0);
+            device.Press("Select");
+            return device;
+        }
+
+        private void WriteUploadLocation(string study, bool sftp)
+        {
+            UploadLocations.WriteXML(Path.Combine(appFolder, "UploadLocations.xml"), new List<UploadLocations>
+            {
+                new UploadLocations
+                {
+                    Filename = study + ".qpsmrinp",
+                    StudyName = study,
+                    Sftp = sftp,
+                    Url = sftp ? "sftp://127.0.0.22" : "ftp://127.0.0.21",
+                    User = sftp ? SftpUser : FtpUser,
+                    Pass = sftp ? SftpPass : FtpPass,
+                    Folder = sftp ? SftpFolder : "",
+                },
+            });
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnAccountIsCheckedStoredAndSelectedAndItsNameCannotBeUsedTwice(bool sftp)
+        {
+            using Device device = StartWithSelectedAccount(sftp);
+
+            Assert.IsType<HomeScreen>(device.CurrentActivity);
+            Assert.Contains("\"Selected FTP Account: Office\"", device.Screen());
+            string stored = File.ReadAllText(Path.Combine(appFolder, "FTPAccounts.xml"));
+            Assert.Contains("<FtpUser>" + (sftp ? SftpUser : FtpUser) + "</FtpUser>", stored);
+            if (sftp)
+                Assert.True(Directory.Exists(SftpDir));
+
+            device.Tap("Open FTP Accounts");
+            string messages = AddAccount(device, sftp, sftp ? SftpPass : FtpPass, sftp ? SftpFolder : "", "Office");
+            Assert.Contains("This display name is already being used", messages);
+            Assert.Contains("lstFTP ListView, 1 item", device.Screen());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AWrongPasswordIsReportedAndNothingIsStored(bool sftp)
+        {
+            using Device device = Device.Start<HomeScreen>();
+            device.Tap("Open FTP Accounts");
+            PressOkAll(device);
+
+            string messages = AddAccount(device, sftp, "wrong-password", "", "Office");
+
+            Assert.Contains("site check failed", messages);
+            Assert.False(File.Exists(Path.Combine(appFolder, "FTPAccounts.xml")));
+            Assert.Contains("lstFTP ListView, 0 items", device.Screen());
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DownloadListsThePackagesOnTheSiteAndFetchesThePickedOne(bool sftp)
+        {
+            using Device device = StartWithSelectedAccount(sftp);
+            string name = "X" + unique + ".qpsmrinp";
+            byte[] bytes = Encoding.UTF8.GetBytes("package " + unique);
+            File.WriteAllBytes(Remember(Path.Combine(sftp ? SftpDir : FtpDir, name)), bytes);
+
+            device.Tap("Download");
+            Assert.Contains("Questionnaires available for download", PressOkAll(device));
+            int position = GlobalHome.filesToDownload.FindIndex(f => Path.GetFileName(f) == name);
+            device.Pick("lstFilesToUse", position);
+            Assert.Contains("Download Completed: " + name, PressOkAll(device));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(appFolder, name)));
+
+            device.Pick("lstFilesToUse", position);
+            Assert.Contains("Replaced existing: " + name, PressOkAll(device));
+        }
+
+        [Theory]
+        [InlineData(false, "Upload New")]
+        [InlineData(true, "Upload Project")]
+        public void UploadSendsTheStudysResultsAndMarksThemUploaded(bool sftp, string button)
+        {
+            string study = "Study" + unique;
+            WriteUploadLocation(study, sftp);
+            File.WriteAllText(Path.Combine(appFolder, study + "_1.csv"), "results " + unique);
+            File.WriteAllText(Path.Combine(appFolder, "Other_1.csv"), "other");
+            string onServer = Remember(Path.Combine(sftp ? SftpDir : FtpDir, study + "_1.csv"));
+            if (sftp)
+                Remember(SftpDir);
+            using Device device = Device.Start<HomeScreen>();
+
+            device.Tap(button);
+            Assert.Contains("0: \"" + study + "\"", device.Screen());
+            device.Pick("lstFilesToUse", 0);
+
+            Assert.Contains("Upload Successful: " + study + "_1.csv", PressOkAll(device));
+            Assert.Equal("results " + unique, File.ReadAllText(onServer));
+            Assert.True(File.Exists(Path.Combine(appFolder, study + "_1UPLOADED.csv")));
+            Assert.False(File.Exists(Path.Combine(appFolder, study + "_1.csv")));
+            Assert.True(File.Exists(Path.Combine(appFolder, "Other_1.csv")));
+        }
+
+        [Fact]
+        public void DownloadAndUploadNewWithNothingSetUpSaySo()
+        {
+            using Device device = Device.Start<HomeScreen>();
+
+            device.Tap("Download");
+            Assert.Contains("message: \"No FTP Account Connected\"", PressOkAll(device));
+            device.Tap("Upload New");
+            Assert.Contains("message: \"No Studies Found\"", PressOkAll(device));
+        }
+
+        [Theory]
+        [InlineData("Yes", "Yes", new[] { "FTPAccounts.xml" })]
+        [InlineData("No", "Yes", new[] { "FTPAccounts.xml", "Study_1.csv", "UploadLocations.xml", "X.qpsmrinp" })]
+        [InlineData("No", "No", new[] { "FTPAccounts.xml", "Study_0UPLOADED.csv", "Study_1.csv", "UploadLocations.xml", "X.qpsmrinp" })]
+        public void ClearFilesDeletesWhatTheAnswersSay(string clearInputFiles, string sure, string[] left)
+        {
+            foreach (string name in new[] { "FTPAccounts.xml", "Study_0UPLOADED.csv", "Study_1.csv", "UploadLocations.xml", "X.qpsmrinp" })
+                File.WriteAllText(Path.Combine(appFolder, name), "x");
+            using Device device = Device.Start<HomeScreen>();
+
+            device.Tap("Clear Files");
+            device.Press(clearInputFiles);
+            Assert.Contains("Are you sure you want to clear the directory?", device.Screen());
+            device.Press(sure);
+
+            Assert.Null(device.CurrentDialog);
+            Assert.Equal(left, Directory.GetFiles(appFolder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void StartInterviewOpensTheInterviewForThePickedPackage()
+        {
+            string package = Path.Combine(appFolder, "X.qpsmrinp");
+            File.WriteAllText(package, "x");
+            using Device device = Device.Start<HomeScreen>();
+
+            device.Tap("Start Interview");
+            Assert.Contains("0: \"X.qpsmrinp\"", device.Screen());
+            device.Pick("lstFilesToUse", 0);
+
+            Assert.IsType<MainActivity>(device.CurrentActivity);
+            Assert.Equal(package, device.CurrentActivity.Intent.GetStringExtra("File To Use"));
+        }
+    }
+}
