@@ -130,9 +130,8 @@ namespace VeldaTro.Britenix.Portable.Library
         /// </summary>
         protected override void OnStop()
         {
-            // This assumes InputFileChosen has already built suid. If the activity stops before a
-            // package was loaded, suid is still null here.
-            HandleSpread.FinishOffCSV(suid.Drb.sfd);
+            // suid is still null when the activity stops before a package was loaded.
+            if (suid != null) HandleSpread.FinishOffCSV(suid.Drb.sfd);
             base.OnStop();
         }
         /// <summary>
@@ -194,11 +193,11 @@ namespace VeldaTro.Britenix.Portable.Library
                 if (ifc.DateCreated != ifd.DateCreated || ifc.ProjectName != ifd.ProjectName
                     || ifc.UserCreated != ifd.UserCreated)
                 {
-                    new AlertDialog.Builder(this)
-                        .SetMessage(AllTexts.ERR_Tampered_Input).Show();
-                    // Finish only schedules the activity to close, and the method carries on with
-                    // the checks below.
+                    // A dialog would close with the activity, so the refusal is a toast. Finish only
+                    // schedules the activity to close, so the method returns here.
+                    Toast.MakeText(this, AllTexts.ERR_Tampered_Input, ToastLength.Long).Show();
                     Finish();
+                    return;
                 }
 
                 // check that the check file and input definitions match this input file
@@ -211,15 +210,15 @@ namespace VeldaTro.Britenix.Portable.Library
                 // actually loaded.
                 if (ifc.EntryLength != Pdp.Entries.Count)
                 {
-                    new AlertDialog.Builder(this)
-                        .SetMessage(AllTexts.ERR_Tampered_Input).Show();
+                    Toast.MakeText(this, AllTexts.ERR_Tampered_Input, ToastLength.Long).Show();
                     Finish();
+                    return;
                 }
                 if (ifc.Name1 != Name1 || ifc.Name2 != Name2 || ifc.Name3 != Name3)
                 {
-                    new AlertDialog.Builder(this)
-                        .SetMessage(AllTexts.ERR_Tampered_Input).Show();
+                    Toast.MakeText(this, AllTexts.ERR_Tampered_Input, ToastLength.Long).Show();
                     Finish();
+                    return;
                 }
 
                 // Builds the entry definitions before any row or screen is made. The log object is
@@ -851,7 +850,7 @@ namespace VeldaTro.Britenix.Portable.Library
                             iriCurrent.IndexRandomClosedQFE = iwe.IndexRandomEntry;
                             iriCurrent.IndexRandomNow = iwe.IndexRandomEntry + 1;
                             CloseInterview(iwZZZEND);
-                            break;
+                            return;
                         }
 
 
@@ -871,8 +870,8 @@ namespace VeldaTro.Britenix.Portable.Library
 
                         // MoveForwards changes a Preset value to ManualValue once the user has
                         // moved past it. Reaching this line means the value was accepted.
+                        iriCurrent.IndexRandomNow = iwe.IndexRandomEntry;
                         this.MoveForwards();
-                        iriCurrent.IndexRandomNow = iwe.IndexRandomEntry + 1;
                         // The furthest position reached is pulled back to the current one.
                         iriCurrent.IndexRandomReached = iriCurrent.IndexRandomNow;
  

@@ -13,11 +13,11 @@ namespace CompanionInput.Tests
     /// Writes a questionnaire package (.qpsmrinp) as the desktop program does, through the
     /// project's own classes: ProjectMain.xml (the project with its entries and upload details),
     /// InputFileHeader.xml, InputFileCheck.xml encrypted with the key PackageHandling.ReadQPSMRinp
-    /// derives, InputFileOptions.xml and any pictures.
+    /// derives, InputFileOptions.xml and any pictures, videos or music.
     /// </summary>
     internal class PackageBuilder
     {
-        private readonly Dictionary<string, byte[]> pictures = new Dictionary<string, byte[]>();
+        private readonly Dictionary<string, byte[]> media = new Dictionary<string, byte[]>();
 
         public PackageBuilder(string strStudyName)
         {
@@ -65,10 +65,10 @@ namespace CompanionInput.Tests
             qe.FiltersApplied.BaseList.Add(new BaseFilter(FilterTypes.WholeEntry, strFilterName));
         }
 
-        /// <summary>A picture in the package, shown by a question whose picture path names it.</summary>
-        public void Picture(string strFileName, byte[] bytes)
+        /// <summary>A picture, video or music file in the package, shown by a question whose picture path names it.</summary>
+        public void Media(string strFileName, byte[] bytes)
         {
-            pictures[strFileName] = bytes;
+            media[strFileName] = bytes;
         }
 
         /// <summary>
@@ -162,11 +162,11 @@ namespace CompanionInput.Tests
                 {
                     new XmlSerializer(typeof(InputFileOptions), General.GetExtraTypes()).Serialize(s, Ifo);
                 }
-                foreach (KeyValuePair<string, byte[]> picture in pictures)
+                foreach (KeyValuePair<string, byte[]> file in media)
                 {
-                    using (Stream s = archive.CreateEntry(picture.Key).Open())
+                    using (Stream s = archive.CreateEntry(file.Key).Open())
                     {
-                        s.Write(picture.Value, 0, picture.Value.Length);
+                        s.Write(file.Value, 0, file.Value.Length);
                     }
                 }
             }
