@@ -2982,7 +2982,10 @@ namespace VeldaTro.Britenix.Portable.Library
                                 stackValues.Push(LogicOps.Nothing);
                                 break;
                             case DefTestTypes.ControlNotOpen:
+                                // Not stays below the bracket's own marker until the close, so it
+                                // negates the whole bracket, not only its first test.
                                 stackValues.Push(LogicOps.Not);
+                                stackValues.Push(LogicOps.Nothing);
                                 break;
                         }
                     }
@@ -3019,6 +3022,11 @@ namespace VeldaTro.Britenix.Portable.Library
                         {
                             // we're closing a previously opened bracket
                             currVPlusPrev = (bool)stackValues.Pop();
+                            if (stackValues.Peek() is LogicOps.Not)
+                            {
+                                stackValues.Pop();
+                                currVPlusPrev = !currVPlusPrev;
+                            }
                         }
                         else
                         {
@@ -3354,7 +3362,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                         }
                                         break;
                                     case DefTestTypes.Empty:
-                                        if (iValue == 0)
+                                        if (!iValue.IsValid || iValue == 0)
                                         {
                                             return dte.TestIsPositive;
                                         }
@@ -3403,7 +3411,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                         }
                                         break;
                                     case DefTestTypes.Empty:
-                                        if (fValue == (MRdouble)0L)
+                                        if (!fValue.IsValid || fValue == (MRdouble)0L)
                                         {
                                             return dte.TestIsPositive;
                                         }
