@@ -14,36 +14,15 @@ namespace CompanionInput.Tests
     /// (ftp://127.0.0.21) and the SFTP server (sftp://127.0.0.22) that .ci/servers starts.
     /// </summary>
     [Collection("Device")]
-    public class HomeScreenJobsTests : IDisposable
+    public class HomeScreenJobsTests : DeviceTests
     {
-        private static readonly string ServersDir = Setting("COMPANION_SERVERS_DIR", "/tmp/companion-servers");
-        private static readonly string FtpUser = Setting("COMPANION_FTP_USER", "surveyftp");
-        private static readonly string FtpPass = Setting("COMPANION_FTP_PASS", "ftp-secret");
-        private static readonly string SftpUser = Setting("COMPANION_SFTP_USER", "surveysftp");
-        private static readonly string SftpPass = Setting("COMPANION_SFTP_PASS", "sftp-secret");
-
-        private readonly string appFolder;
-        private readonly string oldDataHome;
         // A name of this test's own, so that files on the shared servers do not meet.
         private readonly string unique = Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly List<string> serverPaths = new List<string>();
 
-        public HomeScreenJobsTests()
+        public override void Dispose()
         {
-            oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            appFolder = Path.Combine(Path.GetTempPath(), "companion-jobs-" + unique);
-            Directory.CreateDirectory(appFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", appFolder);
-            GlobalHome.firsttime = false;
-            GlobalHome.accountXMLString = null;
-            GlobalHome.busy = false;
-            GlobalHome.listPurpose = ListPurpose.None;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            Directory.Delete(appFolder, true);
+            base.Dispose();
             foreach (string path in serverPaths)
             {
                 try
@@ -60,12 +39,6 @@ namespace CompanionInput.Tests
                 {
                 }
             }
-        }
-
-        private static string Setting(string name, string fallback)
-        {
-            string value = Environment.GetEnvironmentVariable(name);
-            return string.IsNullOrEmpty(value) ? fallback : value;
         }
 
         private string FtpDir => Path.Combine(ServersDir, "ftp");

@@ -8,39 +8,12 @@ using Xunit;
 namespace CompanionInput.Tests
 {
     /// <summary>
-    /// Tests that set the app folder (XDG_DATA_HOME) or drive the app on the device belong to
-    /// this collection, which runs alone.
-    /// </summary>
-    [CollectionDefinition("Device", DisableParallelization = true)]
-    public class DeviceCollection
-    {
-    }
-
-    /// <summary>
     /// The start of the app: HomeScreen launched on the stand-in device, with the app folder
     /// (LocalApplicationData) pointed at an empty temporary folder for each test.
     /// </summary>
     [Collection("Device")]
-    public class HomeScreenStartTests : IDisposable
+    public class HomeScreenStartTests : DeviceTests
     {
-        private readonly string appFolder;
-        private readonly string oldDataHome;
-
-        public HomeScreenStartTests()
-        {
-            oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            appFolder = Path.Combine(Path.GetTempPath(), "companion-home-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(appFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", appFolder);
-            GlobalHome.accountXMLString = null;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            Directory.Delete(appFolder, true);
-        }
-
         [Fact]
         public void FirstStartShowsVersionNoAccountAndWelcomeOnceOnly()
         {

@@ -13,42 +13,17 @@ namespace CompanionInput.Tests
     /// package (written by PackageBuilder into the app folder), Start, answers and Next.
     /// </summary>
     [Collection("Device")]
-    public class InterviewTests : IDisposable
+    public class InterviewTests : DeviceTests
     {
-        private static readonly string ServersDir = Setting("COMPANION_SERVERS_DIR", "/tmp/companion-servers");
-        private static readonly string FtpUser = Setting("COMPANION_FTP_USER", "surveyftp");
-        private static readonly string FtpPass = Setting("COMPANION_FTP_PASS", "ftp-secret");
-
-        private readonly string appFolder;
-        private readonly string oldDataHome;
         // A study name of this test's own, so that uploaded files on the shared server do not meet.
         private readonly string study = "Study" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private string uploadedPath;
 
-        public InterviewTests()
+        public override void Dispose()
         {
-            oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            appFolder = Path.Combine(Path.GetTempPath(), "companion-interview-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(appFolder);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", appFolder);
-            GlobalHome.firsttime = false;
-            GlobalHome.accountXMLString = null;
-            GlobalHome.busy = false;
-            GlobalHome.listPurpose = ListPurpose.None;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            Directory.Delete(appFolder, true);
+            base.Dispose();
             if (uploadedPath != null && File.Exists(uploadedPath))
                 File.Delete(uploadedPath);
-        }
-
-        private static string Setting(string name, string fallback)
-        {
-            string value = Environment.GetEnvironmentVariable(name);
-            return string.IsNullOrEmpty(value) ? fallback : value;
         }
 
         /// <summary>
