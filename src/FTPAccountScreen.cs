@@ -29,6 +29,8 @@ namespace VeldaTro.Britenix.Portable.Library
         ListView lstFTP;
         FTPAccountsAdapter adapter;
         string strAccountsFile;
+        // The listed account that Edit + Store Account replaces; null when adding.
+        FTPAccount editedAccount;
         
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -196,8 +198,9 @@ namespace VeldaTro.Britenix.Portable.Library
             });
             GlobalAccount.urlAd.SetButton("Store Account", (c, ev) =>
             {
-                // A fresh object is built, so an edit does not change the listed instance. It is
-                // added as a new entry unless Contains matches it or its note already exists.
+                // A fresh object is built, so a failed site check leaves the listed instance as
+                // it was. An edit replaces the listed account once the check passes.
+                editedAccount = edit ? GlobalAccount.account : null;
                 GlobalAccount.account = new FTPAccount();
                 GlobalAccount.account.Sftp = sftpBox.Checked;
                 GlobalAccount.account.FtpUrl = urlText.Text.Trim();
@@ -233,10 +236,8 @@ namespace VeldaTro.Britenix.Portable.Library
                     {
                         foreach (FTPAccount fa in accounts)
                         {
-                            // Display names must be unique. An edit that keeps its own note also
-                            // matches here, so the duplicate message appears and the account is
-                            // not added again.
-                            if (GlobalAccount.account.FtpNote == fa.FtpNote)
+                            // Display names must be unique. An edit may keep its own note.
+                            if (GlobalAccount.account.FtpNote == fa.FtpNote && fa != editedAccount)
                             {
                                 MessageBox.AndroidShow(this, "This display name is already being used", AllTexts.INF_Banner_Request, MessageBoxButton.OK, MessageBoxImage.Error);
                                 storeAccount = true;
@@ -244,7 +245,9 @@ namespace VeldaTro.Britenix.Portable.Library
                             }
                         }
                     }
-                    if (!storeAccount)
+                    if (!storeAccount && accounts.Contains(editedAccount))
+                        accounts[accounts.IndexOf(editedAccount)] = GlobalAccount.account;
+                    else if (!storeAccount)
                         accounts.Add(GlobalAccount.account);
                     WriteXML();
                     // This is cleared even after a duplicate-name hit above, so the next Add

@@ -577,6 +577,8 @@ namespace VeldaTro.Britenix.Portable.Library
         }
         private void ItemClickUploadAll(object sender, AdapterView.ItemClickEventArgs e)
         {
+            if (GlobalHome.listPurpose != ListPurpose.Upload)
+                return;
             GlobalHome.currentContext = this;
             // Unsubscribing first limits this listing to a single selection, even when the lookup
             // fails and the method returns early.
@@ -779,6 +781,9 @@ namespace VeldaTro.Britenix.Portable.Library
         private void ListFiles()
         {
             GlobalHome.currentContext = this;
+            // The files shown here are for looking at only, so no list's ItemClick handler acts
+            // on a pick.
+            GlobalHome.listPurpose = ListPurpose.None;
             try
             {
                 lstShowFiles.Adapter = null;

@@ -169,6 +169,59 @@ namespace CompanionInput.Tests
             Assert.Contains("Replaced existing: " + name, PressOkAll(device));
         }
 
+        [Fact]
+        public void AShowFilesPickAfterTheDownloadAndUploadListsLeavesTheFilesAlone()
+        {
+            WriteUploadLocation("Study" + unique, false);
+            File.WriteAllText(Remember(Path.Combine(FtpDir, "X" + unique + ".qpsmrinp")), "package");
+            using Device device = StartWithSelectedAccount(false);
+            var before = Directory.GetFiles(appFolder).ToDictionary(f => f, File.ReadAllText);
+            device.Tap("Upload Project");
+            device.Tap("Download");
+            PressOkAll(device);
+
+            device.Tap("Show Files");
+            for (int i = 0; i < before.Count; i++)
+                device.Pick("lstFilesToUse", i);
+
+            Assert.Null(device.CurrentDialog);
+            Assert.Equal(before, Directory.GetFiles(appFolder).ToDictionary(f => f, File.ReadAllText));
+        }
+
+        /// <summary>Picks the account, presses Edit, types into the field with the hint and stores; gives the messages.</summary>
+        private static string EditAccount(Device device, int position, string hint, string text)
+        {
+            device.Pick("lstFTP", position);
+            device.Press("Edit");
+            device.Type(hint, text);
+            device.Press("Store Account");
+            return PressOkAll(device);
+        }
+
+        [Fact]
+        public void EditReplacesThePickedAccountOnlyWhenTheSiteCheckPassesAndTheNameIsFree()
+        {
+            using Device device = Device.Start<HomeScreen>();
+            device.Tap("Open FTP Accounts");
+            PressOkAll(device);
+            AddAccount(device, false, FtpPass, "", "Office");
+            AddAccount(device, false, FtpPass, "", "Home");
+            string accountsFile = Path.Combine(appFolder, "FTPAccounts.xml");
+            string stored = File.ReadAllText(accountsFile);
+
+            Assert.Contains("site check failed", EditAccount(device, 0, "Password", "wrong-password"));
+            Assert.Equal(stored, File.ReadAllText(accountsFile));
+            Assert.Contains("This display name is already being used", EditAccount(device, 1, "Display name", "Office"));
+            Assert.Contains("site details OK", EditAccount(device, 0, "Folder (SFTP only)", "kept-name"));
+            Assert.Contains("site details OK", EditAccount(device, 1, "Display name", "Branch"));
+
+            stored = File.ReadAllText(accountsFile);
+            Assert.Equal(2, stored.Split("<FTPAccount>").Length - 1);
+            Assert.Contains("<FtpNote>Office</FtpNote>" + Environment.NewLine + "    <FtpFolder>kept-name</FtpFolder>", stored);
+            Assert.Contains("<FtpNote>Branch</FtpNote>", stored);
+            Assert.Contains("lstFTP ListView, 2 items", device.Screen());
+        }
+
         [Theory]
         [InlineData(false, "Upload New")]
         [InlineData(true, "Upload Project")]
