@@ -386,8 +386,9 @@ namespace VeldaTro.Britenix.Portable.Library
                     if (SerialNow == -1)
                     {
                         Toast.MakeText(this, "Serial Creation Failed. Going back to home screen.", ToastLength.Long).Show();
-                        Intent intent = new Intent(this, typeof(HomeScreen));
-                        this.StartActivity(intent);
+                        // The home screen that started the interview lies below, so closing this
+                        // activity goes back to it.
+                        Finish();
                     }
                     else
                     {
@@ -3343,8 +3344,10 @@ namespace VeldaTro.Britenix.Portable.Library
                     {
                         Toast.MakeText(this, "Upload not available at the moment, use [UPLOAD] later", ToastLength.Long).Show();
                     }
-                    Intent intent = new Intent(this, typeof(HomeScreen));
-                    this.StartActivity(intent);
+                    // Closing goes back to the home screen that started the interview; one
+                    // started on top would leave this activity to be resumed and end the record
+                    // again.
+                    Finish();
                 }
                 catch (System.Exception e)
                 {

@@ -162,6 +162,28 @@ namespace CompanionInput.Tests
         }
 
         [Fact]
+        public void NextWithNothingChosenDoesNotTakeTheFirstResponsesRoutingToTheEnd()
+        {
+            PackageBuilder pb = new PackageBuilder(study);
+            QuestionEntry qeGo = pb.Question("GO", "Can we start?", AnswerType.Single, 1, "No, not today", "Yes");
+            ((QuestionResponse)qeGo.ResponseList[0]).RoutingAfter = new RoutingAfterBlock(RoutingTypes.Close, null);
+            pb.Question("LAST", "Anything else?", AnswerType.Character, 10);
+
+            using Device device = StartInterview(pb);
+            device.Tap("Next");
+
+            Assert.Equal(AllTexts.ERR_Data_Empty, Text(device, "SingleCueStatus"));
+            Assert.DoesNotContain("New Record?", device.Screen());
+            Assert.Single(File.ReadAllLines(Directory.GetFiles(appFolder, "*.csv").Single()));
+
+            device.Tap("No, not today");
+            device.Tap("Next");
+
+            AssertRecordEnded(device);
+            Assert.Equal(",1,", RecordAnswers());
+        }
+
+        [Fact]
         public void BackShowsTheEarlierScreensWithTheirAnswers()
         {
             PackageBuilder pb = new PackageBuilder(study);
@@ -212,6 +234,11 @@ namespace CompanionInput.Tests
             Assert.Contains("Upload Successful: " + name, device.Toasts);
             uploadedPath = Path.Combine(ServersDir, "ftp", name);
             Assert.Equal(File.ReadAllText(uploaded), File.ReadAllText(uploadedPath));
+            Assert.Equal(",40", RecordAnswers());
+
+            device.Back();
+            Assert.Null(device.CurrentActivity);
+            Assert.Equal(new[] { uploaded }, Directory.GetFiles(appFolder, "*.csv"));
             Assert.Equal(",40", RecordAnswers());
         }
 

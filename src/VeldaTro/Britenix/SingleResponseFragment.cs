@@ -175,6 +175,7 @@ namespace VeldaTro.Britenix
 		{
 			TextView tvStatus = v.FindViewById<TextView>(Resource.Id.SingleCueStatus);
 			selected = 0;
+			selection = -1;
 			foreach (RadioButton rb in rbs)
 			{
 				if (rb.Checked)
@@ -277,8 +278,8 @@ namespace VeldaTro.Britenix
 			return false;
 		}
 		/// <summary>
-		/// selection starts at 0 and is only set in Validate, so before that it points at the first
-		/// response.
+		/// selection is set in Validate, and is -1 when no button is checked, so that nothing
+		/// routes.
 		/// </summary>
 		public InputWhyZZZEND IsRoutingToEnd()
 		{
