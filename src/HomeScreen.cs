@@ -198,9 +198,11 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     // ItemClick handlers are added every time a list is shown and are never
                     // removed. Each handler therefore checks listPurpose, so that only the one
-                    // matching the current list acts on a click.
+                    // matching the current list acts on a click, and the one that acts clears it,
+                    // so that the handler of an earlier Start Interview starts no second interview.
                     if (GlobalHome.listPurpose != ListPurpose.Interview)
                         return;
+                    GlobalHome.listPurpose = ListPurpose.None;
 
                     // busy keeps a second tap from starting another interview or download while
                     // one is still being handled.

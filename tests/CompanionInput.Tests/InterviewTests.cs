@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.StandIn;
 using Android.Widget;
 using VeldaTro.Britenix.Portable.Library;
@@ -17,13 +18,14 @@ namespace CompanionInput.Tests
     {
         // A study name of this test's own, so that uploaded files on the shared server do not meet.
         private readonly string study = "Study" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private string uploadedPath;
 
         public override void Dispose()
         {
             base.Dispose();
-            if (uploadedPath != null && File.Exists(uploadedPath))
-                File.Delete(uploadedPath);
+            string uploadFolder = Path.Combine(ServersDir, "ftp");
+            if (Directory.Exists(uploadFolder))
+                foreach (string strUploaded in Directory.GetFiles(uploadFolder, study + "_*"))
+                    File.Delete(strUploaded);
         }
 
         /// <summary>
@@ -232,14 +234,28 @@ namespace CompanionInput.Tests
             Assert.EndsWith("UPLOADED.csv", uploaded);
             string name = Path.GetFileName(uploaded).Replace("UPLOADED.csv", ".csv");
             Assert.Contains("Upload Successful: " + name, device.Toasts);
-            uploadedPath = Path.Combine(ServersDir, "ftp", name);
-            Assert.Equal(File.ReadAllText(uploaded), File.ReadAllText(uploadedPath));
+            Assert.Equal(File.ReadAllText(uploaded), File.ReadAllText(Path.Combine(ServersDir, "ftp", name)));
             Assert.Equal(",40", RecordAnswers());
+
+            // The home screen that shows again starts one interview for one pick. A CSV file is
+            // named by its start time to the second, so the second one starts a second later.
+            Thread.Sleep(1000);
+            device.Tap("Start Interview");
+            device.Pick("lstFilesToUse", 0);
+            device.Tap("Start");
+            device.Type("textValue", "41");
+            device.Tap("Next");
+            device.Press("No");
+
+            Assert.IsType<HomeScreen>(device.CurrentActivity);
+            string[] files = Directory.GetFiles(appFolder, "*.csv").Order().ToArray();
+            Assert.All(files, f => Assert.EndsWith("UPLOADED.csv", f));
+            Assert.Equal(new[] { "40", "41" }, files.Select(f => File.ReadAllLines(f)[1].Split(',')[1]));
+            string[] namesAndTexts = files.Select(f => f + File.ReadAllText(f)).ToArray();
 
             device.Back();
             Assert.Null(device.CurrentActivity);
-            Assert.Equal(new[] { uploaded }, Directory.GetFiles(appFolder, "*.csv"));
-            Assert.Equal(",40", RecordAnswers());
+            Assert.Equal(namesAndTexts, Directory.GetFiles(appFolder, "*.csv").Order().Select(f => f + File.ReadAllText(f)));
         }
 
         [Fact]
