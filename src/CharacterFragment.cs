@@ -55,6 +55,11 @@ namespace VeldaTro.Britenix.Portable.Library
 
             b = this.Arguments;
 
+            if (iwe == null)
+            {
+                return;
+            }
+
             // A locked answer stays locked; otherwise the row starts as Untouched so opening the
             // question alone does not mark it changed.
             if (iwe.IevOld.Ies == InputEntryStatus.AnswerLock)
@@ -131,10 +136,15 @@ namespace VeldaTro.Britenix.Portable.Library
 
             if (qe.BlankAllowed)
             {
-                // An empty box with blanks allowed is accepted at once, skipping GetValueNow, so
-                // IevNew and Dlit keep their earlier values.
+                // An empty box with blanks allowed is accepted at once, skipping GetValueNow; an
+                // edited entry is reset to a blank value with no log item.
                 if (string.IsNullOrEmpty(Input.Text) == true)
                 {
+                    if (iwe.IevNew.Ies != InputEntryStatus.Untouched && iwe.IevNew.Ies != InputEntryStatus.AnswerLock)
+                    {
+                        iwe.IevNew = new InputEntryValue(0, InputEntryStatus.ManualValue);
+                        iwe.Dlit = DataLogItemTypes.None;
+                    }
                     return true;
                 }
             }

@@ -106,6 +106,26 @@ namespace CompanionInput.Tests
         }
 
         [Fact]
+        public void ClearedCharacterAnswerIsRecordedBlank()
+        {
+            PackageBuilder pb = new PackageBuilder(study);
+            QuestionEntry qeAge = pb.Question("AGE", "How old are you?", AnswerType.Integer, 2);
+            qeAge.ValidRangeHigh = "65";
+            pb.Question("NAME", "Your name?", AnswerType.Character, 5).BlankAllowed = true;
+
+            using Device device = StartInterview(pb);
+            device.Type("textValue", "70");
+            device.Type("CharacterInput", "Bob");
+            device.Tap("Next");
+            device.Type("textValue", "40");
+            device.Type("CharacterInput", "");
+            device.Tap("Next");
+
+            AssertRecordEnded(device);
+            Assert.Equal(",40,", RecordAnswers());
+        }
+
+        [Fact]
         public void WrongAnswersShowTheirErrorsAndKeepTheScreen()
         {
             PackageBuilder pb = new PackageBuilder(study);
