@@ -389,6 +389,12 @@ namespace VeldaTro.Britenix.Portable.Library {
                                 }
                             }
                             parensMiss--;
+                            if (parensMiss < 0)
+                            {
+                                elLog.AddFault(indexEntryBase1, strWhatToCheck, deq.ToString(), AllTexts.ERR_Logic_Parens);
+                                dtcToCheck.DefinitionStatus = DefStatus.Faulty;
+                                return false;
+                            }
                             break;
                         case DefTestTypes.ControlAnd:
                         case DefTestTypes.ControlOr:
