@@ -126,7 +126,7 @@ namespace VeldaTro.Britenix.Portable.Library
 	[XmlType("ATMM")]
 	public class DefArithMinMax : DefArith
 	    {
-		[XmlAttribute]
+		[XmlArray]
 		public List<DefArithMMEntry> EntryNames { get; set; }
 
         public DefArithMinMax()
