@@ -903,7 +903,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     if (colNameEnd.Length == 0)
                     {
                         // no number at end
-                        break;
+                        continue;
                     }
 
                     int colMultiIndex = 0;
@@ -913,7 +913,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     colNameLength -= colNameEnd.Length + 1;
                     if (colNameLength < 2 || colMultiIndex <= 0 || Char.IsLetterOrDigit(colName[colNameLength]))
                     {
-                        break;
+                        continue;
                     }
 
                     // try sub-string and find an exact match.
