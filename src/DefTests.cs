@@ -903,7 +903,7 @@ namespace VeldaTro.Britenix.Portable.Library
 							found = false;
 							operatorFound = false;
 							bracketCount = 1;
-							lastCounted = 0;
+							lastCounted = n;
 
 							// Goes forward to the matching ')', noting whether any value sits
 							// inside and whether an operator sits at the top depth of the pair.
@@ -1140,7 +1140,7 @@ namespace VeldaTro.Britenix.Portable.Library
 					// if it holds a different operator it has to stay, otherwise remove its brackets
 					for (int l = m; true; l++)
 					{
-						if (l >= Count) { break; }
+						if (l >= Count || l > m_low) { break; }
 						DefArith lowerDA = this[l];
 						// Only areas deeper than n are looked at here. Items at level n are
 						// skipped one by one.
