@@ -85,7 +85,10 @@ namespace VeldaTro.Britenix.Portable.Library
 
             //And default show items
             ShowInfos = true;
-            // Counts are not reset here, so a restarted log keeps earlier counts.
+            // Counts are reset here, so a restarted log starts with no counts.
+            WarningsCount = 0;
+            ErrorsCount = 0;
+            DuplicatesCount = 0;
             ShowWarnings = true;
             ShowErrors = true;
             ShowDuplicates = true;
