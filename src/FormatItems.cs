@@ -665,6 +665,7 @@ namespace VeldaTro.Britenix.Portable.Library
         /// </summary>
         public FormatInfoNumeric(string StrNameNew, string StrDescriptionNew, FormatUsable UsableNew, long DefaultNew, long MinNew, long MaxNew)
         {
+            Ft = FormatType.Long;
             this.StrName = StrNameNew;
             this.StrDescription = StrDescriptionNew;
             this.Usable = UsableNew;
@@ -714,10 +715,11 @@ namespace VeldaTro.Britenix.Portable.Library
         }
 
         /// <summary>
-        /// As with the other subtypes, Ft is only set by the parameterless constructor.
+        /// Ft is set here as in the parameterless constructor.
         /// </summary>
         public FormatInfoCharacter(string StrNameNew, string StrDescriptionNew, FormatUsable UsableNew, char DefaultNew)
         {
+            Ft = FormatType.Character;
             this.StrName = StrNameNew;
             this.StrDescription = StrDescriptionNew;
             this.Usable = UsableNew;
