@@ -274,6 +274,10 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     return (int)cell;
                 }
+                else if (cellType == typeof(float))
+                {
+                    return (float)cell;
+                }
             }
             return (double)cell;
         }
