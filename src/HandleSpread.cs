@@ -73,7 +73,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     StringBuilder sb = new StringBuilder();
                     foreach (DataColumn dc in sfd.DtInUse.Columns)
                     {
-                        AddCSVText(sb, sfd.StrSeparator, dc.ColumnName);
+                        AddCSVText(sb, sfd.StrSeparator, dc.ColumnName, dc.Ordinal == 0);
                     }
 
                     sb.Append(Environment.NewLine);
@@ -124,7 +124,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     str = GetCell.GetPortableStringFromDR(dr[dc]);
                 }
-                AddCSVText(sb, sfd.StrSeparator, str);
+                AddCSVText(sb, sfd.StrSeparator, str, dc.Ordinal == 0);
             }
 
             sb.Append(Environment.NewLine);
@@ -224,7 +224,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     // Go thru' the columns appending each column name.
                     foreach (DataColumn dc in sfd.DtInUse.Columns)
                     {
-                        AddCSVText(sb, sfd.StrSeparator, dc.ColumnName);
+                        AddCSVText(sb, sfd.StrSeparator, dc.ColumnName, dc.Ordinal == 0);
                     }
 
                     sfd.SwSpread.WriteLine(sb.ToString());
@@ -281,7 +281,7 @@ namespace VeldaTro.Britenix.Portable.Library
                             }
                         }
 
-                        AddCSVText(sb, sfd.StrSeparator, strstr);
+                        AddCSVText(sb, sfd.StrSeparator, strstr, dc.Ordinal == 0);
                     }
                     sfd.SwSpread.WriteLine(sb.ToString());
                     records++;
@@ -376,7 +376,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     }
                 }
 
-                AddCSVText(sb, strSeparator, strstr);
+                AddCSVText(sb, strSeparator, strstr, dc.Ordinal == 0);
             }
             return sb.ToString();
         }
@@ -386,12 +386,11 @@ namespace VeldaTro.Britenix.Portable.Library
             sfd.SwSpread?.Close();
         }
 
-        public static void AddCSVText(StringBuilder sb, string strSeparator, string strCell)
+        public static void AddCSVText(StringBuilder sb, string strSeparator, string strCell, bool bFirst)
         {
-            // The separator goes before every field except the first, but only while sb is empty.
-            // A first field that is an empty string would leave sb empty, and the next field would
-            // then get no separator.
-            if (sb.Length > 0)
+            // The separator goes before every field except the first, so an empty first field
+            // still leaves the later fields in their columns.
+            if (!bFirst)
             {
                 sb.Append(strSeparator);
             }
