@@ -121,6 +121,7 @@ namespace VeldaTro.Britenix.Portable.Library
         void BtnToQuestion_Click(object sender, EventArgs e)
         {
             ihr = InputHoldResult.MoveToEntry;
+            Dialog.Hide();
         }
     }
 }
