@@ -64,7 +64,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
 				foreach (char c in RecordAsString)
 					{  // the raw data - all chars
-					bw.Write(c);											//2 BYTES
+					bw.Write((UInt16)c);											//2 BYTES
 					}
 
 				bytes = fs.ToArray();
@@ -138,7 +138,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
 			var sb = new System.Text.StringBuilder(NumChars);
 			for (int x = 0; x < NumChars; x++)
-				sb.Append(br.ReadChar());
+				sb.Append((char)br.ReadUInt16());
 
 			br.Dispose();
 			return sb.ToString();
