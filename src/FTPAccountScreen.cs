@@ -315,9 +315,8 @@ namespace VeldaTro.Britenix.Portable.Library
                 if (System.IO.File.Exists(strAccountsFile))
                 {
                     var serializer = new XmlSerializer(typeof(List<FTPAccount>));
-                    // The stream is not disposed, so the file handle stays open until it is
-                    // collected.
-                    System.IO.FileStream fileStream = new System.IO.FileStream(strAccountsFile, System.IO.FileMode.Open,
+                    // The stream is closed at the end of this block.
+                    using System.IO.FileStream fileStream = new System.IO.FileStream(strAccountsFile, System.IO.FileMode.Open,
                                                     System.IO.FileAccess.Read, System.IO.FileShare.Read);
                     accounts = (List<FTPAccount>)serializer.Deserialize(fileStream);
                     lstFTP.Visibility = Android.Views.ViewStates.Visible;

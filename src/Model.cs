@@ -50,10 +50,12 @@ namespace VeldaTro.Britenix.Portable.Library
                 // instatiate xml serialiser
                 XmlSerializer xs = new XmlSerializer(typeof(List<UploadLocations>));
                 // open read stream
-                FileStream reader = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                // convert to list using built-in serialiser
-                List<UploadLocations> otList = (List<UploadLocations>)xs.Deserialize(reader);
-                return otList;
+                using (FileStream reader = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    // convert to list using built-in serialiser
+                    List<UploadLocations> otList = (List<UploadLocations>)xs.Deserialize(reader);
+                    return otList;
+                }
             }
             return null;
         }
