@@ -65,6 +65,10 @@ namespace VeldaTro.Britenix.Portable.Library
         {
             base.OnCreate(savedInstanceState);
             b = Arguments;
+            if (iwe == null)
+            {
+                return;
+            }
 
             // Same value setup as the choice page: locked stays locked, anything else becomes
             // Untouched.
@@ -170,7 +174,7 @@ namespace VeldaTro.Britenix.Portable.Library
         {
             // The view may be gone by the time a layout callback fires, so nothing is reported
             // then.
-            if (View == null)
+            if (View == null || iwe == null)
             {
                 return;
             }
