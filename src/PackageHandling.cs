@@ -23,7 +23,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
             try
             {
-                using (FileStream fileStream = new FileStream(sProjectToOpen, FileMode.Open))
+                using (FileStream fileStream = new FileStream(sProjectToOpen, FileMode.Open, FileAccess.Read))
                 {
                     using (ZipArchive archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
                     {
@@ -164,7 +164,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
             try
             {
-                using (FileStream fileStream = new FileStream(sProjectToOpen, FileMode.Open))
+                using (FileStream fileStream = new FileStream(sProjectToOpen, FileMode.Open, FileAccess.Read))
                 {
                     using (ZipArchive archive = new ZipArchive(fileStream, ZipArchiveMode.Read))
                     {
