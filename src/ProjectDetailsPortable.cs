@@ -415,9 +415,9 @@ namespace VeldaTro.Britenix.Portable.Library
                     }
                 }
 
-                //Copy location info
+                //Rebuild location info from the cloned entries
                 if (dlicLocs != null)
-                    pdClone.dlicLocs = dlicLocs.Clone();
+                    pdClone.EntryLocsReplaceAll();
             }
 
             // Entry groups
@@ -4049,14 +4049,14 @@ namespace VeldaTro.Britenix.Portable.Library
                                                 //Single datum to iNextLocation added to at each use
                                                 iNextLocation++;
                                                 veWork.DataLocation = iNextLocation; //set in values and data location collection
-                                                NextFreeDataLocation(veWork.DataWidth * veWork.DataRepeats, ref iNextLocation);
-                                                veWork.DataLocation = iNextLocation; //set in values and data location collection
-
-                                                //wdt-s 2010 check size of repeats against responselist right at the end - remember response are different from Multi Questions!
+                                                //wdt-s 2010 check size of repeats against responselist before finding space - remember response are different from Multi Questions!
                                                 if (this.MultiFixedResponses && veWork.DataRepeats < veWork.ResponseList.CountNotRefused) // wdt-18
                                                 {
                                                     veWork.DataRepeats = veWork.ResponseList.Count;
                                                 }
+
+                                                NextFreeDataLocation(veWork.DataWidth * veWork.DataRepeats, ref iNextLocation);
+                                                veWork.DataLocation = iNextLocation; //set in values and data location collection
 
                                                 iNextLocation += veWork.DataWidth * veWork.DataRepeats - 1; // move to end to prevent overlap
                                                 break;
