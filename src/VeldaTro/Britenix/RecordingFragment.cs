@@ -33,6 +33,10 @@ namespace VeldaTro.Britenix
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
+			if (recorder == null)
+			{
+				return;
+			}
 			try
 			{
 				// Relies on OnAttach having created and configured the recorder, since Android
@@ -63,6 +67,8 @@ namespace VeldaTro.Britenix
 			}
 			catch (Exception E)
 			{
+				recorder?.Release();
+				recorder = null;
 				Toast.MakeText(context, "Recording fragment, " + E.Message, ToastLength.Long).Show();
 			}
 
@@ -94,13 +100,13 @@ namespace VeldaTro.Britenix
 			return v;
 		}
 		/// <summary>
-		/// This can only be called once per recording, because the recorder is set to null
-		/// afterwards.
+		/// The recorder is set to null afterwards, so a second call, or one after a failed setup,
+		/// stops nothing.
 		/// </summary>
 		public bool Validate()
 		{
-			recorder.Stop();
-			recorder.Release();
+			recorder?.Stop();
+			recorder?.Release();
 			recorder = null;
 			return true;
 		}
