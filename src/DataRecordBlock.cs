@@ -1434,9 +1434,8 @@ namespace VeldaTro.Britenix.Portable.Library
                                     }
                                     else if (qe.AnswerType == AnswerType.Time)
                                     {
-                                        DateTime.TryParse(strCell, NumberFormatInfo.CurrentInfo,
-                                            DateTimeStyles.NoCurrentDateDefault, out dtValue);
-                                        if (dtValue != DateTime.MinValue)
+                                        if (DateTime.TryParse(strCell, NumberFormatInfo.CurrentInfo,
+                                            DateTimeStyles.NoCurrentDateDefault, out dtValue))
                                         {
                                             // Time values are stored on a fixed base date taken
                                             // from EntryConstants.MinimumYear, so that only the

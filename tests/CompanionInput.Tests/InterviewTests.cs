@@ -126,6 +126,23 @@ namespace CompanionInput.Tests
         }
 
         [Fact]
+        public void MidnightIsRecordedAsATime()
+        {
+            PackageBuilder pb = new PackageBuilder(study);
+            pb.Question("WOKE", "When did you wake up?", AnswerType.Time, 6);
+
+            using Device device = StartInterview(pb);
+            device.Tap("Choose Time");
+            device.Type("TimePicker", "0:00");
+            device.Press("OK");
+            Assert.Equal(DateTime.MinValue.ToShortTimeString(), Text(device, "TimeSelectedTime"));
+            device.Tap("Next");
+
+            AssertRecordEnded(device);
+            Assert.Equal("," + DateTime.MinValue.ToLongTimeString(), RecordAnswers());
+        }
+
+        [Fact]
         public void WrongAnswersShowTheirErrorsAndKeepTheScreen()
         {
             PackageBuilder pb = new PackageBuilder(study);

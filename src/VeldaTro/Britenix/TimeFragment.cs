@@ -49,9 +49,9 @@ namespace VeldaTro.Britenix
 
 			public void OnTimeSet(TimePicker view, int hourOfDay, int minute)
 			{
-				DateTime dt = DateTime.MinValue;
-				// Only hour and minute matter. The date is fixed at MinValue's day, so stored
-				// values compare by time alone.
+				DateTime dt = DateTime.MinValue.AddDays(1);
+				// Only hour and minute matter. The date is fixed at the day after MinValue's day,
+				// so midnight differs from the unset value and values compare by time alone.
 				DateTime selectedTime = new DateTime(dt.Year, dt.Month, dt.Day, hourOfDay, minute, 0);
 				Android.Util.Log.Debug(TAG, selectedTime.ToLongTimeString());
 				_timeSelectedHandler(selectedTime);
@@ -183,7 +183,7 @@ namespace VeldaTro.Britenix
 				iwe.Dlit = iwe.Qve.IsValidValue(iNice.ToString("D6"));
 				if (iwe.Dlit == DataLogItemTypes.NoError)
 				{
-					DateTime dtOld = DateTime.MinValue;
+					DateTime dtOld = DateTime.MinValue.AddDays(1);
 					DateTime dtUse = new DateTime(dtOld.Year, dtOld.Month, dtOld.Day, dt.Hour, dt.Minute, 0);
 					iwe.IevNew = new InputEntryValue(0, InputEntryStatus.ManualValue, dtUse);
 				}
