@@ -58,6 +58,10 @@ namespace VeldaTro.Britenix.Portable.Library
 
             //These are the arguments that were setup earlier with the data we'll use
             b = this.Arguments;
+            if (iwe == null)
+            {
+                return;
+            }
 
             // A locked answer stays locked; otherwise the new value starts untouched, copying the
             // old value.

@@ -66,6 +66,10 @@ namespace VeldaTro.Britenix
 		{
 			base.OnCreate(savedInstanceState);
 			b = Arguments;
+			if (iwe == null)
+			{
+				return;
+			}
 			if (iwe.IevOld.Ies == InputEntryStatus.AnswerLock)
 			{
 				iwe.IevNew = new InputEntryValue(0, InputEntryStatus.AnswerLock, iwe.IevOld.ObjectValue);
