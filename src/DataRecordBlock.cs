@@ -1417,7 +1417,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                 // Non-numeric Date and Time cells are parsed with the current
                                 // culture's rules. "U" or "u" is accepted as an undefined answer:
                                 // it is left empty and not logged.
-                                bool isUndefined = false;
+                                bool isParsed = false;
                                 if (strCell != "U"
                                     && strCell != "u")
                                 {
@@ -1429,7 +1429,7 @@ namespace VeldaTro.Britenix.Portable.Library
                                         if (dtValue != DateTime.MinValue)
                                         {
                                             datarow[dataColumn] = dtValue.Date;
-                                            isUndefined = true;
+                                            isParsed = true;
                                         }
                                     }
                                     else if (qe.AnswerType == AnswerType.Time)
@@ -1442,10 +1442,10 @@ namespace VeldaTro.Britenix.Portable.Library
                                             // clock part carries meaning.
                                             datarow[dataColumn] =
                                                 new DateTime(EntryConstants.MinimumYear, 1, 1, dtValue.Hour, dtValue.Minute, dtValue.Second);
-                                            isUndefined = true;
+                                            isParsed = true;
                                         }
                                     }
-                                    if (isUndefined == false)
+                                    if (isParsed == false)
                                     {
                                         Faulty++;
                                         dlitThis = DataLogItemTypes.ErrorFaulty;
