@@ -206,7 +206,7 @@ namespace VeldaTro.Britenix.Portable.Library
         /// </summary>
         public static string ObjValueToString(object ObjectValue, Entry entry, bool MultiAsString, bool MultiAsNewlines)
         {
-            string empty;
+            string text;
             try
             {
                 if (ObjectValue == null)
@@ -216,29 +216,29 @@ namespace VeldaTro.Britenix.Portable.Library
                     // an empty string.
                     if (entry.EntryType == EntryTypes.Filter)
                     {
-                        empty = AllTexts.INF_Logic_False;
+                        text = AllTexts.INF_Logic_False;
                     }
                     else if (!entry.HasResponseAsValue)
                     {
-                        empty = (!entry.HasResponseFromList ? "" : AllTexts.INF_Value_Empty);
+                        text = (!entry.HasResponseFromList ? "" : AllTexts.INF_Value_Empty);
                     }
                     else
                     {
-                        empty = AllTexts.INF_Value_Undefined;
+                        text = AllTexts.INF_Value_Undefined;
                     }
                 }
                 else if (!entry.IsQuestionOrVariable)
                 {
                     // A non-question entry other than a filter has no display form, so it shows
                     // "??".
-                    empty = (entry.EntryType != EntryTypes.Filter ? "??" : ((bool)ObjectValue ? AllTexts.INF_Logic_True : AllTexts.INF_Logic_False));
+                    text = (entry.EntryType != EntryTypes.Filter ? "??" : ((bool)ObjectValue ? AllTexts.INF_Logic_True : AllTexts.INF_Logic_False));
                 }
                 else
                 {
                     QueVarEntry queVarEntry = (QueVarEntry)entry;
                     if (entry.AnswerType == AnswerType.Single)
                     {
-                        empty = queVarEntry.GetResponseText((int)ObjectValue);
+                        text = queVarEntry.GetResponseText((int)ObjectValue);
                     }
                     else if (entry.AnswerType == AnswerType.Multi)
                     {
@@ -274,37 +274,37 @@ namespace VeldaTro.Britenix.Portable.Library
                                 stringBuilder.Append(queVarEntry.GetResponseText(num));
                             }
                         }
-                        empty = stringBuilder.ToString();
+                        text = stringBuilder.ToString();
                     }
                     else if (entry.AnswerType == AnswerType.Integer)
                     {
                         // Integer answers must be stored as long and time and date answers as
                         // DateTime; other boxed types fall to "???".
-                        empty = ((long)ObjectValue).ToString();
+                        text = ((long)ObjectValue).ToString();
                     }
                     else if (entry.AnswerType == AnswerType.Float)
                     {
-                        empty = ((double)ObjectValue).ToString(queVarEntry.FormatForDisplay);
+                        text = ((double)ObjectValue).ToString(queVarEntry.FormatForDisplay);
                     }
                     else if (entry.AnswerType == AnswerType.Character || entry.AnswerType == AnswerType.Verbatim)
                     {
-                        empty = (string)ObjectValue;
+                        text = (string)ObjectValue;
                     }
                     else if (entry.AnswerType != AnswerType.Date)
                     {
-                        empty = (entry.AnswerType != AnswerType.Time ? "" : ((DateTime)ObjectValue).ToString("T"));
+                        text = (entry.AnswerType != AnswerType.Time ? "" : ((DateTime)ObjectValue).ToString("T"));
                     }
                     else
                     {
-                        empty = ((DateTime)ObjectValue).ToString("D");
+                        text = ((DateTime)ObjectValue).ToString("D");
                     }
                 }
             }
             catch
             {
-                empty = "???";
+                text = "???";
             }
-            return empty;
+            return text;
         }
 
         /// <summary>
