@@ -227,10 +227,10 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                 try
                 {
-                    var storeAccount = false;
+                    var skipStore = false;
                     if (accounts.Contains(GlobalAccount.account))
                     {
-                        storeAccount = true;
+                        skipStore = true;
                     }
                     if (accounts.Count > 0)
                     {
@@ -240,14 +240,14 @@ namespace VeldaTro.Britenix.Portable.Library
                             if (GlobalAccount.account.FtpNote == fa.FtpNote && fa != editedAccount)
                             {
                                 MessageBox.AndroidShow(this, "This display name is already being used", AllTexts.INF_Banner_Request, MessageBoxButton.OK, MessageBoxImage.Error);
-                                storeAccount = true;
+                                skipStore = true;
                                 GlobalAccount.storeFailed = true;
                             }
                         }
                     }
-                    if (!storeAccount && accounts.Contains(editedAccount))
+                    if (!skipStore && accounts.Contains(editedAccount))
                         accounts[accounts.IndexOf(editedAccount)] = GlobalAccount.account;
-                    else if (!storeAccount)
+                    else if (!skipStore)
                         accounts.Add(GlobalAccount.account);
                     WriteXML();
                     // This is cleared even after a duplicate-name hit above, so the next Add
