@@ -1134,14 +1134,14 @@ namespace VeldaTro.Britenix.Portable.Library
                     // reported about once per percent. For FileSize 250, each step is 3 bytes.
                     long iFilePositionForProgress = (sfd.FileSize + 99l) / 100;
                     long iCountThis = 0;
-                    long lignore = 0;
+                    long lLineNumber = 0;
                     int iMakingLongColumns = 0;
                     StringCollection sc = null;
 
                     while (true)
                     {
                         // Read the required fields in csv file
-                        sc = ReadCSVRow(sfd, ref lignore);
+                        sc = ReadCSVRow(sfd, ref lLineNumber);
                         if (sc == null)
                         {
                             break;
@@ -1173,12 +1173,12 @@ namespace VeldaTro.Britenix.Portable.Library
 
                         Thread.Sleep(0);
 
-                        // lignore counts physical lines, and a multi-line field counts as one
+                        // lLineNumber counts physical lines, and a multi-line field counts as one
                         // line. The header line is always processed, and other lines before
                         // DataStartRow are skipped.
-                        if (lignore != sfd.HeaderLine)
+                        if (lLineNumber != sfd.HeaderLine)
                         {
-                            if (lignore < sfd.DataStartRow)
+                            if (lLineNumber < sfd.DataStartRow)
                                 continue;
                         }
 
@@ -1209,7 +1209,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
                         // Handle the association of column headers with the right data,
                         // regardless of where the headers are located.
-                        if (lignore == sfd.HeaderLine)
+                        if (lLineNumber == sfd.HeaderLine)
                         {
                             AddColumnsFromHeaders(sfd, sfd.DtInUse, sc);
                             iColumnMax = sfd.DtInUse.Columns.Count;
