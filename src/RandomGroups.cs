@@ -129,13 +129,13 @@ namespace VeldaTro.Britenix.Portable.Library
 								{
 									blGotIt2 = true;
 									//Get the last entry for this random group
-									int iCount = rp.rerRandomOnly.Count - 1;
-									if (iCount < 0)
+									int iLast = rp.rerRandomOnly.Count - 1;
+									if (iLast < 0)
 										break; //Shouldn't happen.  Means no open on this group.
 												   //If the last entry for this random group has no end, this is it!
-									if (rp.rerRandomOnly[iCount].ToWhich >= 0)
+									if (rp.rerRandomOnly[iLast].ToWhich >= 0)
 										break; //Should never happen
-									rp.rerRandomOnly[iCount].ToWhich = i;
+									rp.rerRandomOnly[iLast].ToWhich = i;
 									break;
 								}
 							}
