@@ -151,9 +151,9 @@ namespace VeldaTro.Britenix.Portable.Library
             GlobalHome.currentContext = this;
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // 99001 must match the request code used in OpenFTPAccounts. Only an Ok result reloads
+            // selectFTP is the request code used in OpenFTPAccounts. Only an Ok result reloads
             // the selected account.
-            if (requestCode == 99001 && resultCode == Result.Ok)
+            if (requestCode == GlobalHome.selectFTP && resultCode == Result.Ok)
             {
                 ShowSelectedFTPAccount();
             }
@@ -659,7 +659,7 @@ namespace VeldaTro.Britenix.Portable.Library
             try
             {
                 Intent myIntent = new Intent(this, typeof(FTPAccountScreen));
-                StartActivityForResult(myIntent, 99001);
+                StartActivityForResult(myIntent, GlobalHome.selectFTP);
             }
             catch (Exception e)
             {
