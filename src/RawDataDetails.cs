@@ -1770,7 +1770,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     bool isBinary;
                     // Each memory record starts with a 12-byte intro giving its length and whether
                     // it is binary.
-                    MRDATA.InterpretIntro(rfd.BinaryReader.ReadBytes(12), out lenRecord, out isBinary);
+                    MRDATA.InterpretIntro(rfd.BinaryReader.ReadBytes(MRDATA.BytesForMRDATAIntro), out lenRecord, out isBinary);
 
                     if (isBinary)
                     {
