@@ -1726,7 +1726,7 @@ namespace VeldaTro.Britenix.Portable.Library
             // Rows always begin with five fixed columns: file number, serial, duplicate sequence,
             // selected flag and input. Entry columns follow, and ColumnsInData indices point past
             // these five.
-            if (ecInColumn.Count != 5)
+            if (ecInColumn.Count != FixedColumns.Count)
             {
                 dlLog.AddItem(DataLogItemTypes.ErrorRawException, null, null, "MakeDataSet");
             }

@@ -39,7 +39,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
             // Column 1 of the row must hold a boxed long and column 2 a boxed int. The direct
             // casts throw InvalidCastException for any other type, including DBNull.
-            this.rsd = new RawSerialDetail((long)datarow[1],
+            this.rsd = new RawSerialDetail((long)datarow[FixedColumns.Serial],
                 (int)datarow[2]);
         }
 

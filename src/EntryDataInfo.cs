@@ -83,7 +83,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     // Data columns are numbered from 5, so indices below 5 are never given to an
                     // entry; the first three typed entries get 5, 6 and 7.
-                    indCIRToUse = 5 + this.entriesWithData;
+                    indCIRToUse = FixedColumns.Count + this.entriesWithData;
                     this.entriesWithData++;
                 }
 

@@ -2345,7 +2345,7 @@ namespace VeldaTro.Britenix.Portable.Library
             { 
                 // Data column 1 holds the serial. When it cannot be read as a long, the title is
                 // shown without a number.
-                serialNow = (long)iriCurrent.IeiDataValues[1].ievCurrent.ObjectValue;
+                serialNow = (long)iriCurrent.IeiDataValues[FixedColumns.Serial].ievCurrent.ObjectValue;
                 iwi.SerialCurrent = serialNow;
                 strThisTextWithNumber = originalThisText + " [" + AllTexts.INF_Serial_Number + " " + serialNow.ToString() + "]";
             }
