@@ -68,7 +68,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 // Adjacent separators such as ", " give empty pieces, which the loop skips without
                 // flagging a fault.
                 string[] strArrays = MultiAsString.Trim().Split(DataConvert.multiSplit);
-                int num = (int)strArrays.Length;
+                int num = strArrays.Length;
                 if (num == 0)
                 {
                     int[] numArray1 = new int[0];
@@ -77,7 +77,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 int[] numArray2 = new int[num];
                 int num1 = 0;
                 string[] strArrays1 = strArrays;
-                for (int i = 0; i < (int)strArrays1.Length; i++)
+                for (int i = 0; i < strArrays1.Length; i++)
                 {
                     string strSingle = strArrays1[i];
                     if (!string.IsNullOrWhiteSpace(strSingle))
@@ -136,11 +136,11 @@ namespace VeldaTro.Britenix.Portable.Library
                     return numArray1;
                 }
                 string[] strArrays = MultiAsString.Split(DataConvert.multiSplitQuick);
-                int num = (int)strArrays.Length;
+                int num = strArrays.Length;
                 int[] numArray2 = new int[num];
                 int num1 = 0;
                 string[] strArrays1 = strArrays;
-                for (int i = 0; i < (int)strArrays1.Length; i++)
+                for (int i = 0; i < strArrays1.Length; i++)
                 {
                     numArray2[num1++] = int.Parse(strArrays1[i]);
                 }
@@ -166,7 +166,7 @@ namespace VeldaTro.Britenix.Portable.Library
             try
             {
                 string[] strArrays = MultiAsString.Split(DataConvert.multiSplit);
-                for (int i = 0; i < (int)strArrays.Length; i++)
+                for (int i = 0; i < strArrays.Length; i++)
                 {
                     int num = 0;
                     if (!int.TryParse(strArrays[i], out num) || num > 0x7fffffffL || num < -2147483648L)
@@ -257,7 +257,7 @@ namespace VeldaTro.Britenix.Portable.Library
                         if (objectValue != null)
                         {
                             int[] numArray = objectValue;
-                            for (int i = 0; i < (int)numArray.Length; i++)
+                            for (int i = 0; i < numArray.Length; i++)
                             {
                                 int num = numArray[i];
                                 if (stringBuilder.Length > 0)
@@ -367,7 +367,7 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 int[] numArray = responseArray;
-                for (int i = 0; i < (int)numArray.Length; i++)
+                for (int i = 0; i < numArray.Length; i++)
                 {
                     int num = numArray[i];
                     if (stringBuilder.Length > 0)
@@ -391,7 +391,7 @@ namespace VeldaTro.Britenix.Portable.Library
         /// </summary>
         public static void UsedCode(short[] binaryRecordRef, int Index, char Code)
         {
-            if (Index < (int)binaryRecordRef.Length)
+            if (Index < binaryRecordRef.Length)
             {
                 ref short numPointer = ref binaryRecordRef[Index];
                 numPointer = (short)(numPointer & (short)~RawDataConvert.CharToBinaryColumn(Code));
@@ -405,7 +405,7 @@ namespace VeldaTro.Britenix.Portable.Library
         {
             for (int i = 0; i < Width; i++)
             {
-                if (Index + i >= (int)binaryRecordRef.Length)
+                if (Index + i >= binaryRecordRef.Length)
                 {
                     break;
                 }
@@ -420,7 +420,7 @@ namespace VeldaTro.Britenix.Portable.Library
         {
             for (int i = 0; i < Width; i++)
             {
-                if (Index + i >= (int)recordRef.Length)
+                if (Index + i >= recordRef.Length)
                 {
                     break;
                 }
@@ -430,7 +430,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
         public static void UsedLocation(char[] recordRef, int Index)
         {
-            if (Index < (int)recordRef.Length)
+            if (Index < recordRef.Length)
             {
                 recordRef[Index] = ' ';
             }

@@ -22,7 +22,7 @@ namespace VeldaTro.Britenix.Portable.Library
 				MemoryStream fs = new MemoryStream(NumBytes + 1);
 				bw = new BinaryWriter(fs);
 
-				bw.Write((int)(NumBytes));											//4 BYTES
+				bw.Write(NumBytes);											//4 BYTES
 				bw.Write((Int16)3001);												//2 BYTES
 				bw.Write((Int16)102);												//2 BYTES
 				bw.Write((Int16)0);  // 6,7 flags	 0 = uncontaminated, 1 = ... it has been messed with
@@ -56,7 +56,7 @@ namespace VeldaTro.Britenix.Portable.Library
 
 				bw = new BinaryWriter(fs, System.Text.Encoding.Unicode);
 
-				bw.Write((int)(NumBytes));											//4 BYTES
+				bw.Write(NumBytes);											//4 BYTES
 				bw.Write((Int16)3001);												//2 BYTES
 				bw.Write((Int16)101);												//2 BYTES
 				bw.Write((Int16)0);  // 6,7 flags	 0 = uncontaminated, 1 = ... it has been messed with
