@@ -62,8 +62,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 FaultyMulti = false;
                 if (string.IsNullOrWhiteSpace(MultiAsString))
                 {
-                    int[] numArray = new int[0];
-                    return numArray;
+                    return new int[0];
                 }
                 // Adjacent separators such as ", " give empty pieces, which the loop skips without
                 // flagging a fault.
@@ -71,8 +70,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 int num = strArrays.Length;
                 if (num == 0)
                 {
-                    int[] numArray1 = new int[0];
-                    return numArray1;
+                    return new int[0];
                 }
                 int[] numArray2 = new int[num];
                 int num1 = 0;
@@ -91,9 +89,7 @@ namespace VeldaTro.Britenix.Portable.Library
                         }
                         else
                         {
-                            int num3 = num1;
-                            num1 = num3 + 1;
-                            numArray2[num3] = num2;
+                            numArray2[num1++] = num2;
                         }
                     }
                 }
@@ -104,8 +100,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 }
                 if (num1 == 0)
                 {
-                    int[] numArray3 = new int[0];
-                    return numArray3;
+                    return new int[0];
                 }
                 // Trim to the number of good codes so callers never see trailing zeros from
                 // skipped pieces.
@@ -117,8 +112,7 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                 FaultyMulti = true;
             }
-            int[] numArray5 = new int[0];
-            return numArray5;
+            return new int[0];
         }
 
         /// <summary>
@@ -132,8 +126,7 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                 if (MultiAsString == null || MultiAsString == "")
                 {
-                    int[] numArray1 = new int[0];
-                    return numArray1;
+                    return new int[0];
                 }
                 string[] strArrays = MultiAsString.Split(DataConvert.multiSplitQuick);
                 int num = strArrays.Length;
@@ -148,8 +141,7 @@ namespace VeldaTro.Britenix.Portable.Library
             }
             catch
             {
-                int[] numArray3 = new int[0];
-                return numArray3;
+                return new int[0];
             }
             return numArray;
         }
@@ -330,9 +322,7 @@ namespace VeldaTro.Britenix.Portable.Library
                     {
                         stringBuilder.Append(" ");
                     }
-                    StringBuilder stringBuilder1 = stringBuilder;
-                    int number = responseNumberValid.Number;
-                    stringBuilder1.Append(number.ToString());
+                    stringBuilder.Append(responseNumberValid.Number.ToString());
                 }
                 str = stringBuilder.ToString();
             }
@@ -342,8 +332,7 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     return "";
                 }
-                int number1 = rnvc[0].Number;
-                str = number1.ToString();
+                str = rnvc[0].Number.ToString();
             }
             return str;
         }
