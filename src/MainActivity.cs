@@ -973,7 +973,8 @@ namespace VeldaTro.Britenix.Portable.Library
 
         }
         /// <summary>
-        /// Removes every on-screen fragment and empties the entry list. It also resets the cut-off
+        /// Removes every on-screen fragment and empties the entry list. An entry drawn without a
+        /// fragment (a picture that was not found) has none to remove. It also resets the cut-off
         /// and re-reads the placeholder height for the next draw.
         /// </summary>
         public void ClearScreen()
@@ -983,6 +984,7 @@ namespace VeldaTro.Britenix.Portable.Library
             {
                 foreach (InputWindowEntry iwe in iwi.IweAll)
                 {
+                    if (iwe.Uc == null) continue;
                     FragmentTransaction fragmentTransaction = FragmentManager.BeginTransaction();
                     fragmentTransaction.Remove((Fragment)iwe.Uc).Commit();
                 }
@@ -1130,16 +1132,21 @@ namespace VeldaTro.Britenix.Portable.Library
                                             });
 
                                             // The dialog handlers run after this method has
-                                            // returned. Incrementing the local index there does
-                                            // not change which entries this call draws.
+                                            // returned, so carrying on draws the screen after the
+                                            // hold itself.
                                             alert.SetButton("Ignore and Carry On", (object c, DialogClickEventArgs ev) =>
                                             {
 
-                                                indexRandomShowingNow++;
                                                 MoveReached();
+                                                iriCurrent.IndexRandomNow = indexRandomShowingNow + 1;
+                                                DrawQuestions(InputMoveDirection.Forwards, iriCurrent.IndexRandomNow);
                                             });
                                             
+                                        // The flow holds at this entry: nothing after it is drawn
+                                        // until a button moves on, and Next raises the hold again.
+                                        MoveEntryShowingNow(indexRandomShowingNow);
                                         alert.Show();
+                                        return;
                                             
                                         }
 
@@ -3423,14 +3430,14 @@ namespace VeldaTro.Britenix.Portable.Library
 
         }
         /// <summary>
-        /// Moves to the screen before the current one: start one before the first entry on screen,
-        /// then walk back to the nearest screen start that would be shown. Reached is set to that
-        /// position.
+        /// Moves to the screen before the current one: start one before the first entry on screen
+        /// (or before the current position, when a hold left the screen empty), then walk back to
+        /// the nearest screen start that would be shown. Reached is set to that position.
         /// </summary>
         private void MoveBackwardsAndroid()
         {
             int IndexToBeForButton = iriCurrent.IndexRandomNow;
-            int ToCompare = iwi.IweAll[0].IndexRandomEntry - 1;
+            int ToCompare = (iwi.IweAll.Count > 0 ? iwi.IweAll[0].IndexRandomEntry : iriCurrent.IndexRandomNow) - 1;
 
             iriCurrent.IndexRandomNow = ToCompare + 1;
             if (iriCurrent.IndexRandomNow > 0) iriCurrent.IndexRandomNow--;

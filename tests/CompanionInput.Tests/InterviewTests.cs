@@ -143,6 +143,47 @@ namespace CompanionInput.Tests
         }
 
         [Fact]
+        public void APictureMissingFromThePackageDoesNotStopTheInterview()
+        {
+            PackageBuilder pb = new PackageBuilder(study);
+            pb.Question("LOGO", "Look at this logo", AnswerType.None, 0).strPictureFullPath = @"pictures\logo.png";
+            pb.Question("AGE", "How old are you?", AnswerType.Integer, 2);
+
+            using Device device = StartInterview(pb);
+            device.Type("textValue", "40");
+            device.Tap("Next");
+
+            AssertRecordEnded(device);
+            Assert.Equal(",40", RecordAnswers());
+        }
+
+        [Fact]
+        public void AHoldStopsTheFlowUntilItIsIgnored()
+        {
+            PackageBuilder pb = new PackageBuilder(study);
+            pb.Question("AGE", "How old are you?", AnswerType.Integer, 2);
+            pb.Filter("OLD", "Check the age", "$AGE/>65").FilterEntryType = FilterEntryTypes.Hold;
+            pb.Question("NAME", "Your name?", AnswerType.Character, 10);
+
+            using Device device = StartInterview(pb);
+            device.Type("textValue", "70");
+            device.Tap("Next");
+            Assert.Contains("Dialog: \"Input Hold\"", device.Screen());
+            Assert.DoesNotContain("NAME", device.Screen());
+            device.Press("Cancel");
+            device.Tap("Next");
+            device.Press("Go to Question");
+            Assert.Equal("70", Text(device, "textValue"));
+            device.Tap("Next");
+            device.Press("Ignore and Carry On");
+            device.Type("CharacterInput", "Bob");
+            device.Tap("Next");
+
+            AssertRecordEnded(device);
+            Assert.Equal(",70,Bob", RecordAnswers());
+        }
+
+        [Fact]
         public void WrongAnswersShowTheirErrorsAndKeepTheScreen()
         {
             PackageBuilder pb = new PackageBuilder(study);
