@@ -3313,17 +3313,19 @@ namespace VeldaTro.Britenix.Portable.Library
                                         if (CurrentUpload.Sftp)
                                         {
                                             HandleSFTP.SftpCreateFolder(CurrentUpload.Url, CurrentUpload.User, CurrentUpload.Pass, CurrentUpload.Folder);
-                                            Uploaded2 = HandleSFTP.SftpUploadFile(fName, CurrentUpload.Url, CurrentUpload.User, CurrentUpload.Pass, CurrentUpload.Folder);
+                                            Uploaded2 = HandleSFTP.SftpUploadFile(f, CurrentUpload.Url, CurrentUpload.User, CurrentUpload.Pass, CurrentUpload.Folder);
                                         }
                                         else
                                         {
-                                            Uploaded2 = HandleFTPS.FtpsUploadFile(fName, CurrentUpload.Url, CurrentUpload.User, CurrentUpload.Pass);
+                                            Uploaded2 = HandleFTPS.FtpsUploadFile(f, CurrentUpload.Url, CurrentUpload.User, CurrentUpload.Pass);
                                         }
                                         if (Uploaded2)
                                         {
                                             Toast.MakeText(this, "Upload Successful: " + fName, ToastLength.Short).Show();
                                         }
-                                        if (System.IO.File.Exists(FilePath))
+                                        // Like the CSV file, an audio file is marked UPLOADED only
+                                        // when its own upload succeeded.
+                                        if (Uploaded2)
                                         {
                                             try
                                             {

@@ -302,6 +302,8 @@ namespace CompanionInput.Tests
             pb.Upload(false, "ftp://127.0.0.21", FtpUser, FtpPass, "");
 
             using Device device = StartInterview(pb);
+            string audio = Path.Combine(appFolder, study + "_AGE.3gpp");
+            File.WriteAllText(audio, "recording");
             device.Type("textValue", "40");
             device.Tap("Next");
             AssertRecordEnded(device);
@@ -314,6 +316,8 @@ namespace CompanionInput.Tests
             Assert.Contains("Upload Successful: " + name, device.Toasts);
             Assert.Equal(File.ReadAllText(uploaded), File.ReadAllText(Path.Combine(ServersDir, "ftp", name)));
             Assert.Equal(",40", RecordAnswers());
+            Assert.Equal("recording", File.ReadAllText(Path.Combine(ServersDir, "ftp", study + "_AGE.3gpp")));
+            Assert.Equal(new[] { study + "_AGEUPLOADED.3gpp" }, Directory.GetFiles(appFolder, "*.3gpp").Select(Path.GetFileName));
 
             // The home screen that shows again starts one interview for one pick. A CSV file is
             // named by its start time to the second, so the second one starts a second later.
