@@ -135,8 +135,9 @@ namespace VeldaTro.Britenix.Portable.Library
             base.OnStop();
         }
         /// <summary>
-        /// On the first resume the package is loaded. On later resumes the CSV stream is reopened
-        /// and the current screen is redrawn from IndexRandomNow.
+        /// On the first resume the package is loaded, once. On later resumes of a loaded package the
+        /// CSV stream is reopened and, after Start, the current screen is redrawn from
+        /// IndexRandomNow.
         /// </summary>
         protected override void OnResume()
         {
@@ -149,19 +150,19 @@ namespace VeldaTro.Britenix.Portable.Library
                 AvailableHeight = QP.Height;
             }
 
-            if (uri != null && FirstLaunch == true) { InputFileChosen(uri); }
-            else if (FirstLaunch == false)
+            if (uri != null && FirstLaunch == true) { InputFileChosen(uri); uri = null; }
+            else if (drb != null)
             {
                 // Passing true appends to the file. A fresh writer without append would truncate
                 // the records already saved for this study.
                 suid.Drb.sfd.SwSpread = new StreamWriter(suid.Drb.sfd.StrFullFileName, true, suid.Drb.sfd.EncodingSpread);
-                DrawQuestions(InputMoveDirection.Forwards, iriCurrent.IndexRandomNow);
+                if (FirstLaunch == false) DrawQuestions(InputMoveDirection.Forwards, iriCurrent.IndexRandomNow);
             }
         }
         /// <summary>
         /// Reads and verifies the package, builds the record block and CSV file, registers the
-        /// upload location, draws a serial and creates the first data row. Any failure in the first
-        /// block clears uri, so a later resume does not retry the same file.
+        /// upload location, draws a serial and creates the first data row. OnResume clears uri once
+        /// this has run, so a later resume does not load the same file again.
         /// </summary>
         public void InputFileChosen(Android.Net.Uri uri)
         {
