@@ -82,7 +82,9 @@ namespace VeldaTro.Britenix.Portable.Library
         protected override void OnCreate(Bundle bundle)
         {
             uri = null;
-            base.OnCreate(bundle);
+            // The question fragments hold their entry only in fields, so Android is given no
+            // saved state to recreate them from; the screen is drawn afresh.
+            base.OnCreate(null);
 
             SetContentView(Resource.Layout.Main);
 
