@@ -3486,9 +3486,9 @@ namespace VeldaTro.Britenix.Portable.Library
             for (int indexCol = 0; indexCol < Pdp.Entries.Count; indexCol++)
             {
                 Entry entry = Pdp.Entries[indexCol];
-                // The loop ends at the first entry whose name is shorter than six letters, so no
-                // later entry is looked at.
-                if (entry.Name.Length < 6) return;
+                // An entry whose name is shorter than six letters can't be a GPS entry, so the
+                // loop goes on to the next one.
+                if (entry.Name.Length < 6) continue;
                 string strOriginal = entry.Name.ToUpper();
                 string text = strOriginal.Substring(0, 6);    // this is the command which tells what to do
 
