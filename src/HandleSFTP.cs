@@ -179,13 +179,14 @@ namespace VeldaTro.Britenix.Portable.Library
         public static bool SftpUploadFile(string strFullFileLocal, string strUrl,
             string strUser, string strPass, string strFolder)
         {
-            // Upload paths are relative to the login directory. With strFolder "out/day",
-            // "c:\\x\\a.csv" goes to "./out/day/a.csv".
+            // Upload paths are relative to the login directory, unless the folder starts with "/"
+            // as folder creation and listing take it. With strFolder "out/day", "c:\\x\\a.csv"
+            // goes to "./out/day/a.csv"; with "/out", to "/out/a.csv".
             string strPlace = "./" + Path.GetFileName(strFullFileLocal);
 
             if (!string.IsNullOrWhiteSpace(strFolder))
             {
-                strPlace = "./" + strFolder + "/" + Path.GetFileName(strFullFileLocal);
+                strPlace = (strFolder.StartsWith("/") ? "" : "./") + strFolder + "/" + Path.GetFileName(strFullFileLocal);
             }
 
             try
@@ -293,12 +294,14 @@ namespace VeldaTro.Britenix.Portable.Library
                     else
                     {
                         // Each level is created in turn from the login directory. "a/b" creates
-                        // "./a" and then "./a/b". A leading or doubled slash produces an empty
-                        // segment, which adds an extra "/" to the path.
+                        // "./a" and then "./a/b"; "/a/b" starts from the root and creates "/a" and
+                        // then "/a/b". The empty segment a leading or doubled slash gives is passed
+                        // over.
                         string[] arrFolders = strFolder.Split('/');
-                        string strFolds = ".";
+                        string strFolds = strFolder.StartsWith("/") ? "" : ".";
                         for (int i=0; i < arrFolders.Length; i++)
                         {
+                            if (arrFolders[i].Length == 0) continue;
                             strFolds = strFolds + "/" + arrFolders[i];
 
                             if (!sftp.Exists(strFolds))
@@ -357,19 +360,19 @@ namespace VeldaTro.Britenix.Portable.Library
                 {
                     sftp.Connect();
 
-                    // FileMode.Create truncates or creates the local file before the remote file
-                    // is checked.
+                    // A missing remote file fails the download before FileMode.Create makes an
+                    // empty local file.
+                    if (!sftp.Exists(strFullFileFTP))
+                    {
+                        throw new FileNotFoundException(null, strFullFileFTP);
+                    }
+
                     FileStream OUTstream = new FileStream(
                         strFullFileLocal, FileMode.Create, FileAccess.Write);
 
                     if (OUTstream != null)
                     {
-                        // If the remote file is missing, the method still returns true and leaves
-                        // an empty local file.
-                        if(sftp.Exists(strFullFileFTP))
-                        {
-                            sftp.DownloadFile(strFullFileFTP, OUTstream);
-                        }
+                        sftp.DownloadFile(strFullFileFTP, OUTstream);
                         OUTstream.Close();
                     }
                     

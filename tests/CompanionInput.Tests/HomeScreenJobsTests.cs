@@ -80,22 +80,25 @@ namespace CompanionInput.Tests
             return PressOkAll(device);
         }
 
+        /// <summary>The SFTP folder as a path from the login directory, or from the root.</summary>
+        private string SftpFolderAs(bool absolute) => absolute ? SftpDir : SftpFolder;
+
         /// <summary>Starts the app, stores an account and selects it.</summary>
-        private Device StartWithSelectedAccount(bool sftp)
+        private Device StartWithSelectedAccount(bool sftp, bool absoluteFolder = false)
         {
             if (sftp)
                 Remember(SftpDir);
             Device device = Device.Start<HomeScreen>();
             device.Tap("Open FTP Accounts");
             PressOkAll(device);
-            string messages = AddAccount(device, sftp, sftp ? SftpPass : FtpPass, sftp ? SftpFolder : "", "Office");
+            string messages = AddAccount(device, sftp, sftp ? SftpPass : FtpPass, sftp ? SftpFolderAs(absoluteFolder) : "", "Office");
             Assert.Contains("site details OK", messages);
             device.Pick("lstFTP", 0);
             device.Press("Select");
             return device;
         }
 
-        private void WriteUploadLocation(string study, bool sftp)
+        private void WriteUploadLocation(string study, bool sftp, bool absoluteFolder = false)
         {
             UploadLocations.WriteXML(Path.Combine(appFolder, "UploadLocations.xml"), new List<UploadLocations>
             {
@@ -107,7 +110,7 @@ namespace CompanionInput.Tests
                     Url = sftp ? "sftp://127.0.0.22" : "ftp://127.0.0.21",
                     User = sftp ? SftpUser : FtpUser,
                     Pass = sftp ? SftpPass : FtpPass,
-                    Folder = sftp ? SftpFolder : "",
+                    Folder = sftp ? SftpFolderAs(absoluteFolder) : "",
                 },
             });
         }
@@ -115,9 +118,10 @@ namespace CompanionInput.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void AnAccountIsCheckedStoredAndSelectedAndItsNameCannotBeUsedTwice(bool sftp)
+        [InlineData(true, true)]
+        public void AnAccountIsCheckedStoredAndSelectedAndItsNameCannotBeUsedTwice(bool sftp, bool absoluteFolder = false)
         {
-            using Device device = StartWithSelectedAccount(sftp);
+            using Device device = StartWithSelectedAccount(sftp, absoluteFolder);
 
             Assert.IsType<HomeScreen>(device.CurrentActivity);
             Assert.Contains("\"Selected FTP Account: Office\"", device.Screen());
@@ -167,6 +171,11 @@ namespace CompanionInput.Tests
 
             device.Pick("lstFilesToUse", position);
             Assert.Contains("Replaced existing: " + name, PressOkAll(device));
+
+            File.Delete(Path.Combine(sftp ? SftpDir : FtpDir, name));
+            device.Pick("lstFilesToUse", position);
+            Assert.Contains("download", PressOkAll(device));
+            Assert.False(File.Exists(Path.Combine(appFolder, name)));
         }
 
         [Fact]
@@ -225,10 +234,11 @@ namespace CompanionInput.Tests
         [Theory]
         [InlineData(false, "Upload New")]
         [InlineData(true, "Upload Project")]
-        public void UploadSendsTheStudysResultsAndMarksThemUploaded(bool sftp, string button)
+        [InlineData(true, "Upload New", true)]
+        public void UploadSendsTheStudysResultsAndMarksThemUploaded(bool sftp, string button, bool absoluteFolder = false)
         {
             string study = "Study" + unique;
-            WriteUploadLocation(study, sftp);
+            WriteUploadLocation(study, sftp, absoluteFolder);
             File.WriteAllText(Path.Combine(appFolder, study + "_1.csv"), "results " + unique);
             File.WriteAllText(Path.Combine(appFolder, "Other_1.csv"), "other");
             string onServer = Remember(Path.Combine(sftp ? SftpDir : FtpDir, study + "_1.csv"));
