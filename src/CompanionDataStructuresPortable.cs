@@ -864,11 +864,11 @@ namespace VeldaTro.Britenix.Portable.Library
                 // If negative, must have had too many ')', so insert '(' at the start
                 if (Count < 0)
                 {
-                    // Extra closes are balanced by inserting opens at the start; these are
-                    // inserted as not-opens, so the text gains "n(".
+                    // Extra closes are balanced by inserting plain opens at the start: "a))"
+                    // becomes "((a))".
                     for (int i = 0; i < -Count; i++)
                     {
-                        DefTest dtOpen = new DefTest(DefTestTypes.ControlNotOpen);
+                        DefTest dtOpen = new DefTest(DefTestTypes.ControlOpen);
                         this.Insert(0,dtOpen);
                     }
 
@@ -1320,12 +1320,13 @@ namespace VeldaTro.Britenix.Portable.Library
                     case DefTestTypes.ControlNotClose:
                         iLevel--;
 
-                        // Walks back to the matching open at the same level and copies its kind,
-                        // so a close after "n(" becomes a not-close and the brackets stay paired.
+                        // Walks back to the matching open at the close's own level and copies its
+                        // kind, so a close after "n(" becomes a not-close and the brackets stay
+                        // paired.
                         for (int j = i - 1; j >= 0; j--)
                         {
                             DefTest dtFind = this[j];
-                            if (dtFind.OrderLevel == iLevel)
+                            if (dtFind.OrderLevel == dt.OrderLevel)
                             {
                                 if (dtFind.TestType == DefTestTypes.ControlNotOpen)
                                 {

@@ -126,5 +126,28 @@ namespace CompanionInput.Tests
             ProgramEntry peIn = (ProgramEntry)pdpIn.Entries[pdpIn.Entries.Count - 1];
             Assert.Equal((ProgramEntryTypes.RandomBegin, "ZZZRAN1", 7), (peIn.ProgramEntryType, peIn.RandomName, peIn.RandomSeed));
         }
+
+        // An extra close is balanced by a plain open at the start, so "a or b) and c" reads
+        // "(a or b) and c"; levelling pairs each close with its own open, so in "n(( all ))" the
+        // inner close stays plain and the outer one is negated.
+        [Fact]
+        public void BracketsAreBalancedAndEachCloseTakesTheKindOfItsOwnOpen()
+        {
+            DefTestCollection dtcExtraClose = new DefTestCollection
+            {
+                new DefTestEntry("AGE", false, DefTestTypes.Empty), new DefTest(DefTestTypes.ControlOr), new DefTestEntry("NAME", false, DefTestTypes.Empty),
+                new DefTest(DefTestTypes.ControlClose), new DefTest(DefTestTypes.ControlAnd), new DefTestEntry("PET", false, DefTestTypes.Empty)
+            };
+            dtcExtraClose.TidyUpDefinition();
+            Assert.Equal(DefTestTypes.ControlOpen, dtcExtraClose[0].TestType);
+
+            DefTestCollection dtcNested = new DefTestCollection
+            {
+                new DefTest(DefTestTypes.ControlNotOpen), new DefTest(DefTestTypes.ControlOpen), new DefTest(DefTestTypes.ControlSpecialTrue),
+                new DefTest(DefTestTypes.ControlClose), new DefTest(DefTestTypes.ControlClose)
+            };
+            dtcNested.GetLevels();
+            Assert.Equal(new[] { DefTestTypes.ControlClose, DefTestTypes.ControlNotClose }, new[] { dtcNested[3].TestType, dtcNested[4].TestType });
+        }
     }
 }
