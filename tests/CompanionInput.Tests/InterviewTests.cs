@@ -302,8 +302,7 @@ namespace CompanionInput.Tests
             pb.Upload(false, "ftp://127.0.0.21", FtpUser, FtpPass, "");
 
             using Device device = StartInterview(pb);
-            string audio = Path.Combine(appFolder, study + "_AGE.3gpp");
-            File.WriteAllText(audio, "recording");
+            File.WriteAllText(Path.Combine(appFolder, study + "_AGE.3gpp"), "recording");
             device.Type("textValue", "40");
             device.Tap("Next");
             AssertRecordEnded(device);
